@@ -1,0 +1,1090 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace SetSubtitle
+{
+	public class Form1 : Form
+	{
+		private IContainer components;
+
+		/// <summary>
+		/// Holds boxed sub values.
+		/// </summary>
+		public ArrayList subs = new ArrayList();
+		
+		private GroupBox groupBox1;
+
+		private GroupBox groupBox2;
+
+		private GroupBox groupBox3;
+
+		private TextBox s12;
+
+		private TextBox s11;
+
+		private Button button1;
+
+		private TextBox s21;
+
+		private Button button2;
+
+		private Button button3;
+
+		private TextBox s31;
+
+		private OpenFileDialog openFileDialog1;
+
+		/// <summary>
+		/// One Process is reused for every encoder call. stderr is redirected because progress and
+		/// stream details are read from it.
+		/// </summary>
+		private Process process1;
+
+		private Button s25;
+
+		/// <summary>
+		/// Hidden. Holds the frame rate, 25.00 by default (2500 at scale 2), and is set from the
+		/// probe.
+		/// </summary>
+		private NumericUpDown s33;
+
+		/// <summary>
+		/// Bitrate, 800.00 by default, and is set from the probed bitrate.
+		/// </summary>
+		private NumericUpDown s32;
+
+		private ComboBox s23;
+
+		private ComboBox s22;
+
+		private FontDialog fontDialog1;
+
+		private ComboBox s24;
+
+		private Label label1;
+
+		private NumericUpDown s26;
+
+		private StatusStrip statusStrip1;
+
+		private ToolStripStatusLabel s34;
+
+		private ToolStripProgressBar progressBar1;
+
+		private Label lbl2;
+
+		private ToolStripStatusLabel toolStripStatusLabel1;
+
+		private string dir;
+
+		private float w1;
+
+		private float h1;
+
+		/// <summary>
+		/// Input duration in seconds. It is the divisor of every progress percent.
+		/// </summary>
+		private float dur;
+
+		private Thread t1;
+
+		public Form1()
+		{
+			this.InitializeComponent();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			bool flag = disposing && this.components != null;
+			if (flag)
+			{
+				this.components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		private void InitializeComponent()
+		{
+			ComponentResourceManager resources = new ComponentResourceManager(typeof(Form1));
+			this.groupBox1 = new GroupBox();
+			this.s12 = new TextBox();
+			this.s11 = new TextBox();
+			this.button1 = new Button();
+			this.s33 = new NumericUpDown();
+			this.groupBox2 = new GroupBox();
+			this.label1 = new Label();
+			this.s26 = new NumericUpDown();
+			this.s24 = new ComboBox();
+			this.s23 = new ComboBox();
+			this.s22 = new ComboBox();
+			this.s25 = new Button();
+			this.s21 = new TextBox();
+			this.button2 = new Button();
+			this.groupBox3 = new GroupBox();
+			this.lbl2 = new Label();
+			this.s32 = new NumericUpDown();
+			this.s31 = new TextBox();
+			this.button3 = new Button();
+			this.openFileDialog1 = new OpenFileDialog();
+			this.process1 = new Process();
+			this.fontDialog1 = new FontDialog();
+			this.statusStrip1 = new StatusStrip();
+			this.s34 = new ToolStripStatusLabel();
+			this.progressBar1 = new ToolStripProgressBar();
+			this.toolStripStatusLabel1 = new ToolStripStatusLabel();
+			this.groupBox1.SuspendLayout();
+			this.s33.BeginInit();
+			this.groupBox2.SuspendLayout();
+			this.s26.BeginInit();
+			this.groupBox3.SuspendLayout();
+			this.s32.BeginInit();
+			this.statusStrip1.SuspendLayout();
+			base.SuspendLayout();
+			this.groupBox1.Controls.Add(this.s12);
+			this.groupBox1.Controls.Add(this.s11);
+			this.groupBox1.Controls.Add(this.button1);
+			this.groupBox1.Font = new System.Drawing.Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 178);
+			this.groupBox1.Location = new System.Drawing.Point(12, 12);
+			this.groupBox1.Name = "groupBox1";
+			this.groupBox1.Size = new System.Drawing.Size(637, 105);
+			this.groupBox1.TabIndex = 0;
+			this.groupBox1.TabStop = false;
+			this.groupBox1.Text = "Step1. Input video file (all video files)";
+			this.s12.Location = new System.Drawing.Point(173, 48);
+			this.s12.Multiline = true;
+			this.s12.Name = "s12";
+			this.s12.ReadOnly = true;
+			this.s12.ScrollBars = ScrollBars.Both;
+			this.s12.Size = new System.Drawing.Size(458, 48);
+			this.s12.TabIndex = 5;
+			this.s12.Text = "Status: Not loaded!";
+			this.s11.Location = new System.Drawing.Point(173, 21);
+			this.s11.Name = "s11";
+			this.s11.ReadOnly = true;
+			this.s11.Size = new System.Drawing.Size(458, 21);
+			this.s11.TabIndex = 4;
+			this.s11.Text = "Video file location";
+			this.button1.Font = new System.Drawing.Font("Tahoma", 11.25f, FontStyle.Bold, GraphicsUnit.Point, 178);
+			this.button1.Location = new System.Drawing.Point(7, 21);
+			this.button1.Name = "button1";
+			this.button1.Size = new System.Drawing.Size(159, 75);
+			this.button1.TabIndex = 0;
+			this.button1.Text = "Video";
+			this.button1.UseVisualStyleBackColor = true;
+			this.button1.Click += this.button1_Click;
+			this.s33.DecimalPlaces = 2;
+			this.s33.Location = new System.Drawing.Point(572, 21);
+			this.s33.Maximum = new decimal(new int[]
+			{
+				1000,
+				0,
+				0,
+				0
+			});
+			this.s33.Name = "s33";
+			this.s33.Size = new System.Drawing.Size(58, 21);
+			this.s33.TabIndex = 16;
+			this.s33.Value = new decimal(new int[]
+			{
+				2500,
+				0,
+				0,
+				131072
+			});
+			this.s33.Visible = false;
+			this.groupBox2.Controls.Add(this.label1);
+			this.groupBox2.Controls.Add(this.s26);
+			this.groupBox2.Controls.Add(this.s24);
+			this.groupBox2.Controls.Add(this.s23);
+			this.groupBox2.Controls.Add(this.s22);
+			this.groupBox2.Controls.Add(this.s25);
+			this.groupBox2.Controls.Add(this.s21);
+			this.groupBox2.Controls.Add(this.button2);
+			this.groupBox2.Enabled = false;
+			this.groupBox2.Font = new System.Drawing.Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 178);
+			this.groupBox2.Location = new System.Drawing.Point(12, 123);
+			this.groupBox2.Name = "groupBox2";
+			this.groupBox2.Size = new System.Drawing.Size(637, 79);
+			this.groupBox2.TabIndex = 1;
+			this.groupBox2.TabStop = false;
+			this.groupBox2.Text = "Step2. Subtitle (Only .srt files)";
+			this.label1.AutoSize = true;
+			this.label1.Location = new System.Drawing.Point(172, 49);
+			this.label1.Name = "label1";
+			this.label1.Size = new System.Drawing.Size(69, 13);
+			this.label1.TabIndex = 24;
+			this.label1.Text = "Padding(px):";
+			this.s26.Location = new System.Drawing.Point(242, 46);
+			this.s26.Name = "s26";
+			this.s26.Size = new System.Drawing.Size(38, 21);
+			this.s26.TabIndex = 23;
+			this.s26.Value = new decimal(new int[]
+			{
+				5,
+				0,
+				0,
+				0
+			});
+			this.s24.DropDownStyle = ComboBoxStyle.DropDownList;
+			this.s24.FormattingEnabled = true;
+			this.s24.Items.AddRange(new object[]
+			{
+				"White",
+				"Black",
+				"Blue",
+				"Green",
+				"Yellow",
+				"Red",
+				"Pink",
+				"Brown"
+			});
+			this.s24.Location = new System.Drawing.Point(468, 46);
+			this.s24.Name = "s24";
+			this.s24.Size = new System.Drawing.Size(85, 21);
+			this.s24.TabIndex = 22;
+			this.s23.DropDownStyle = ComboBoxStyle.DropDownList;
+			this.s23.FormattingEnabled = true;
+			this.s23.Items.AddRange(new object[]
+			{
+				"Top",
+				"Center",
+				"Bottom"
+			});
+			this.s23.Location = new System.Drawing.Point(377, 46);
+			this.s23.Name = "s23";
+			this.s23.Size = new System.Drawing.Size(85, 21);
+			this.s23.TabIndex = 21;
+			this.s22.DropDownStyle = ComboBoxStyle.DropDownList;
+			this.s22.FormattingEnabled = true;
+			this.s22.Items.AddRange(new object[]
+			{
+				"Left",
+				"Center",
+				"Right"
+			});
+			this.s22.Location = new System.Drawing.Point(286, 46);
+			this.s22.Name = "s22";
+			this.s22.Size = new System.Drawing.Size(85, 21);
+			this.s22.TabIndex = 20;
+			this.s25.Location = new System.Drawing.Point(559, 45);
+			this.s25.Name = "s25";
+			this.s25.Size = new System.Drawing.Size(72, 23);
+			this.s25.TabIndex = 18;
+			this.s25.Text = "Font";
+			this.s25.UseVisualStyleBackColor = true;
+			this.s25.Click += this.button4_Click;
+			this.s21.Location = new System.Drawing.Point(173, 21);
+			this.s21.Name = "s21";
+			this.s21.ReadOnly = true;
+			this.s21.Size = new System.Drawing.Size(458, 21);
+			this.s21.TabIndex = 2;
+			this.s21.Text = "Subtitle file location";
+			this.button2.Font = new System.Drawing.Font("Tahoma", 11.25f, FontStyle.Bold, GraphicsUnit.Point, 178);
+			this.button2.Location = new System.Drawing.Point(7, 20);
+			this.button2.Name = "button2";
+			this.button2.Size = new System.Drawing.Size(159, 50);
+			this.button2.TabIndex = 1;
+			this.button2.Text = "Subtitle";
+			this.button2.UseVisualStyleBackColor = true;
+			this.button2.Click += this.button2_Click;
+			this.groupBox3.Controls.Add(this.lbl2);
+			this.groupBox3.Controls.Add(this.s32);
+			this.groupBox3.Controls.Add(this.s33);
+			this.groupBox3.Controls.Add(this.s31);
+			this.groupBox3.Controls.Add(this.button3);
+			this.groupBox3.Enabled = false;
+			this.groupBox3.Font = new System.Drawing.Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 178);
+			this.groupBox3.Location = new System.Drawing.Point(12, 208);
+			this.groupBox3.Name = "groupBox3";
+			this.groupBox3.Size = new System.Drawing.Size(637, 80);
+			this.groupBox3.TabIndex = 2;
+			this.groupBox3.TabStop = false;
+			this.groupBox3.Text = "Step3. Output video file (You can change file Format)";
+			this.lbl2.AutoSize = true;
+			this.lbl2.Location = new System.Drawing.Point(173, 49);
+			this.lbl2.Name = "lbl2";
+			this.lbl2.Size = new System.Drawing.Size(43, 13);
+			this.lbl2.TabIndex = 25;
+			this.lbl2.Text = "Bitrate:";
+			this.s32.DecimalPlaces = 2;
+			this.s32.Location = new System.Drawing.Point(222, 47);
+			this.s32.Maximum = new decimal(new int[]
+			{
+				200000,
+				0,
+				0,
+				0
+			});
+			this.s32.Name = "s32";
+			this.s32.Size = new System.Drawing.Size(58, 21);
+			this.s32.TabIndex = 17;
+			this.s32.Value = new decimal(new int[]
+			{
+				80000,
+				0,
+				0,
+				131072
+			});
+			this.s31.Location = new System.Drawing.Point(173, 20);
+			this.s31.Name = "s31";
+			this.s31.Size = new System.Drawing.Size(458, 21);
+			this.s31.TabIndex = 5;
+			this.s31.Text = "Output file location";
+			this.button3.Font = new System.Drawing.Font("Tahoma", 11.25f, FontStyle.Bold, GraphicsUnit.Point, 178);
+			this.button3.Location = new System.Drawing.Point(8, 20);
+			this.button3.Name = "button3";
+			this.button3.Size = new System.Drawing.Size(159, 50);
+			this.button3.TabIndex = 2;
+			this.button3.Text = "Join";
+			this.button3.UseVisualStyleBackColor = true;
+			this.button3.Click += this.button3_Click;
+			this.openFileDialog1.FileName = "File";
+			this.openFileDialog1.Filter = "Supported files|*.*";
+			this.process1.StartInfo.CreateNoWindow = true;
+			this.process1.StartInfo.Domain = "";
+			this.process1.StartInfo.FileName = "C:\\ffmpeg\\ffmpeg.exe";
+			this.process1.StartInfo.LoadUserProfile = false;
+			this.process1.StartInfo.Password = null;
+			this.process1.StartInfo.RedirectStandardError = true;
+			this.process1.StartInfo.StandardErrorEncoding = null;
+			this.process1.StartInfo.StandardOutputEncoding = null;
+			this.process1.StartInfo.UserName = "";
+			this.process1.StartInfo.UseShellExecute = false;
+			this.process1.SynchronizingObject = this;
+			this.fontDialog1.Font = new System.Drawing.Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 178);
+			this.statusStrip1.Items.AddRange(new ToolStripItem[]
+			{
+				this.s34,
+				this.progressBar1,
+				this.toolStripStatusLabel1
+			});
+			this.statusStrip1.Location = new System.Drawing.Point(0, 291);
+			this.statusStrip1.Name = "statusStrip1";
+			this.statusStrip1.Size = new System.Drawing.Size(661, 22);
+			this.statusStrip1.SizingGrip = false;
+			this.statusStrip1.TabIndex = 3;
+			this.statusStrip1.Text = "statusStrip1";
+			this.s34.AutoSize = false;
+			this.s34.Name = "s34";
+			this.s34.Size = new System.Drawing.Size(185, 17);
+			this.s34.Text = "Status";
+			this.progressBar1.Name = "progressBar1";
+			this.progressBar1.Size = new System.Drawing.Size(425, 16);
+			this.toolStripStatusLabel1.AutoSize = false;
+			this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
+			this.toolStripStatusLabel1.Size = new System.Drawing.Size(45, 17);
+			this.toolStripStatusLabel1.Text = "About";
+			this.toolStripStatusLabel1.Click += this.toolStripStatusLabel1_Click;
+			base.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
+			base.AutoScaleMode = AutoScaleMode.Font;
+			base.ClientSize = new System.Drawing.Size(661, 313);
+			base.Controls.Add(this.statusStrip1);
+			base.Controls.Add(this.groupBox3);
+			base.Controls.Add(this.groupBox2);
+			base.Controls.Add(this.groupBox1);
+			base.FormBorderStyle = FormBorderStyle.FixedSingle;
+			base.Icon = (Icon)resources.GetObject("$this.Icon");
+			base.MaximizeBox = false;
+			base.Name = "Form1";
+			this.Text = "Subtitle Joiner";
+			base.Load += this.Form1_Load;
+			this.groupBox1.ResumeLayout(false);
+			this.groupBox1.PerformLayout();
+			this.s33.EndInit();
+			this.groupBox2.ResumeLayout(false);
+			this.groupBox2.PerformLayout();
+			this.s26.EndInit();
+			this.groupBox3.ResumeLayout(false);
+			this.groupBox3.PerformLayout();
+			this.s32.EndInit();
+			this.statusStrip1.ResumeLayout(false);
+			this.statusStrip1.PerformLayout();
+			base.ResumeLayout(false);
+			base.PerformLayout();
+		}
+
+		public void subLoad(string path)
+		{
+			try
+			{
+				// Encoding.Default is the system ANSI code page. Any exception ends loading and
+				// keeps the entries added so far.
+				StreamReader s = new StreamReader(path, System.Text.Encoding.Default);
+				this.subs.Clear();
+				string a = "";
+				while (!s.EndOfStream)
+				{
+					// Lines are skipped until a timing line. An entry's index line is never
+					// parsed.
+					bool flag = a.IndexOf("-->") < 0;
+					if (flag)
+					{
+						a = s.ReadLine();
+					}
+					else
+					{
+						sub s2 = default(sub);
+						try
+						{
+							// Expects "hh:mm:ss,mmm --> hh:mm:ss,mmm". Example: "00:01:02,500"
+							// gives 0, 1, 2, 500. Fields that fail to parse stay 0.
+							s2.a.hh = short.Parse(a.Substring(0, a.IndexOf(":")));
+							a = a.Substring(a.IndexOf(":") + 1);
+							s2.a.mm = short.Parse(a.Substring(0, a.IndexOf(":")));
+							a = a.Substring(a.IndexOf(":") + 1);
+							s2.a.ss = short.Parse(a.Substring(0, 2));
+							a = a.Substring(3);
+							s2.a.mi = short.Parse(a.Substring(0, 3));
+							a = a.Substring(a.IndexOf("-->") + 3);
+							s2.b.hh = short.Parse(a.Substring(0, a.IndexOf(":")));
+							a = a.Substring(a.IndexOf(":") + 1);
+							s2.b.mm = short.Parse(a.Substring(0, a.IndexOf(":")));
+							a = a.Substring(a.IndexOf(":") + 1);
+							s2.b.ss = short.Parse(a.Substring(0, 2));
+							s2.b.mi = short.Parse(a.Substring(3, 3));
+						}
+						catch
+						{
+						}
+						bool endOfStream = s.EndOfStream;
+						if (endOfStream)
+						{
+							a = "";
+						}
+						else
+						{
+							a = s.ReadLine();
+						}
+						s2.str = "";
+						// Text runs until a blank line, the next timing line or end of file.
+						while (!(a == "" | a == " " | a.IndexOf("-->") >= 0 | s.EndOfStream))
+						{
+							bool flag2 = s2.str != "";
+							if (flag2)
+							{
+								s2.str = s2.str + char.ConvertFromUtf32(10) + char.ConvertFromUtf32(13) + a;
+							}
+							else
+							{
+								s2.str = a;
+							}
+							a = s.ReadLine();
+						}
+						this.subs.Add(s2);
+					}
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		private void endjob()
+		{
+			this.progressBar1.Value = 0;
+			this.button3.Text = "Join";
+			this.groupBox1.Enabled = true;
+			this.groupBox2.Enabled = true;
+			this.s32.Enabled = true;
+			this.lbl2.Enabled = true;
+			this.s31.Enabled = true;
+			try
+			{
+				// Removes the whole work directory. A failure to delete is ignored.
+				Directory.Delete(this.dir, true);
+			}
+			catch
+			{
+			}
+		}
+
+		private void extract()
+		{
+			// Takes the first unused dir<i> so a run never reuses another run's frames.
+			this.dir = Application.StartupPath + "\\subdata\\dir";
+			int i = 1;
+			while (true)
+			{
+				bool flag = !Directory.Exists(this.dir + i.ToString());
+				if (flag)
+				{
+					break;
+				}
+				i++;
+			}
+			this.dir += i.ToString();
+			Directory.CreateDirectory(this.dir);
+			this.process1.StartInfo.Arguments = string.Concat(new string[]
+			{
+				"-i \"",
+				this.s11.Text,
+				"\" -sameq -f image2 \"",
+				this.dir,
+				"\\img%1d.jpg\""
+			});
+			this.process1.StartInfo.FileName = Application.StartupPath + "\\subdata\\ffmpeg.exe";
+			this.s34.Text = "1/4: Extracting frames";
+			this.process1.Start();
+			// stderr is read to the end before WaitForExit so the redirected pipe keeps draining
+			// while the process runs.
+			while (!this.process1.StandardError.EndOfStream)
+			{
+				string st = this.process1.StandardError.ReadLine();
+				int tim = st.IndexOf("time=");
+				bool flag2 = tim > 0;
+				if (flag2)
+				{
+					// Turns "time=00:01:02.50 " into 3722.5 s, then into a percent of dur.
+					st = st.Substring(tim + 5);
+					st = st.Substring(0, st.IndexOf(" "));
+					float lastSecond = float.Parse(st.Substring(st.LastIndexOf(":") + 1));
+					st = st.Substring(0, st.LastIndexOf(":"));
+					lastSecond = float.Parse(st.Substring(st.LastIndexOf(":") + 1)) * 60f + lastSecond;
+					st = st.Substring(0, st.LastIndexOf(":"));
+					lastSecond = float.Parse(st) * 3600f + lastSecond;
+					lastSecond = lastSecond / this.dur * 100f;
+					this.progressBar1.Value = (int)lastSecond;
+				}
+			}
+			this.process1.WaitForExit();
+			this.progressBar1.Value = 0;
+			this.process1.StartInfo.Arguments = string.Concat(new string[]
+			{
+				"-i \"",
+				this.s11.Text,
+				"\" \"",
+				this.dir,
+				"\\sound.mp3\""
+			});
+			this.s34.Text = "2/4: Extracting sound";
+			this.process1.Start();
+			while (!this.process1.StandardError.EndOfStream)
+			{
+				string st2 = this.process1.StandardError.ReadLine();
+				int tim2 = st2.IndexOf("time=");
+				bool flag3 = tim2 > 0;
+				if (flag3)
+				{
+					st2 = st2.Substring(tim2 + 5);
+					st2 = st2.Substring(0, st2.IndexOf(" "));
+					float lastSecond2 = float.Parse(st2.Substring(st2.LastIndexOf(":") + 1));
+					st2 = st2.Substring(0, st2.LastIndexOf(":"));
+					lastSecond2 = float.Parse(st2.Substring(st2.LastIndexOf(":") + 1)) * 60f + lastSecond2;
+					st2 = st2.Substring(0, st2.LastIndexOf(":"));
+					lastSecond2 = float.Parse(st2) * 3600f + lastSecond2;
+					lastSecond2 = lastSecond2 / this.dur * 100f;
+					this.progressBar1.Value = (int)lastSecond2;
+				}
+			}
+			this.process1.WaitForExit();
+		}
+
+		private void change()
+		{
+			long num = 1L;
+			string s = this.dir + "\\img" + num.ToString() + ".jpg";
+			SetSubtitle.Form1.myTime t2 = default(SetSubtitle.Form1.myTime);
+			// Relies on frames numbered img1.jpg, img2.jpg, … with no gaps. The loop stops at the
+			// first missing number.
+			while (File.Exists(s))
+			{
+				string sub = "";
+				// Frame n (numbered from 1) is stamped at (n-1)*1000/fps milliseconds. Example:
+				// frame 51 at 25 fps gives 2000 ms, or 00:00:02.000.
+				decimal time = (num - 1L) * 1000L;
+				time /= this.s33.Value;
+				t2.mi = (short)(time % 1000m);
+				time /= 1000m;
+				t2.ss = (short)(time % 60m);
+				time /= 60m;
+				t2.mm = (short)(time % 60m);
+				time /= 60m;
+				t2.hh = (short)time;
+				t2.check();
+				foreach (object obj in this.subs)
+				{
+					SetSubtitle.Form1.sub ss = (SetSubtitle.Form1.sub)obj;
+					bool good = true;
+					// Checks start <= frame time by comparing hh, mm, ss, then mi. Both bounds are
+					// inclusive.
+					bool flag = ss.a.hh > t2.hh;
+					if (flag)
+					{
+						good = false;
+					}
+					else
+					{
+						bool flag2 = ss.a.hh == t2.hh;
+						if (flag2)
+						{
+							bool flag3 = ss.a.mm > t2.mm;
+							if (flag3)
+							{
+								good = false;
+							}
+							else
+							{
+								bool flag4 = ss.a.mm == t2.mm;
+								if (flag4)
+								{
+									bool flag5 = ss.a.ss > t2.ss;
+									if (flag5)
+									{
+										good = false;
+									}
+									else
+									{
+										bool flag6 = ss.a.ss == t2.ss;
+										if (flag6)
+										{
+											bool flag7 = ss.a.mi > t2.mi;
+											if (flag7)
+											{
+												good = false;
+											}
+											else
+											{
+												good = true;
+											}
+										}
+										else
+										{
+											good = true;
+										}
+									}
+								}
+								else
+								{
+									good = true;
+								}
+							}
+						}
+						else
+						{
+							good = true;
+						}
+					}
+					bool flag8 = good;
+					if (flag8)
+					{
+						bool flag9 = ss.b.hh < t2.hh;
+						if (flag9)
+						{
+							good = false;
+						}
+						else
+						{
+							bool flag10 = ss.b.hh == t2.hh;
+							if (flag10)
+							{
+								bool flag11 = ss.b.mm < t2.mm;
+								if (flag11)
+								{
+									good = false;
+								}
+								else
+								{
+									bool flag12 = ss.b.mm == t2.mm;
+									if (flag12)
+									{
+										bool flag13 = ss.b.ss < t2.ss;
+										if (flag13)
+										{
+											good = false;
+										}
+										else
+										{
+											bool flag14 = ss.b.ss == t2.ss;
+											if (flag14)
+											{
+												bool flag15 = ss.b.mi < t2.mi;
+												if (flag15)
+												{
+													good = false;
+												}
+												else
+												{
+													good = true;
+												}
+											}
+											else
+											{
+												good = true;
+											}
+										}
+									}
+									else
+									{
+										good = true;
+									}
+								}
+							}
+							else
+							{
+								good = true;
+							}
+						}
+						bool flag16 = good;
+						if (flag16)
+						{
+							// Overlapping entries are appended with no separator, in file order.
+							sub += ss.str;
+						}
+					}
+				}
+				bool flag17 = sub.Length > 0;
+				if (flag17)
+				{
+					// The frame is read from a copy because a Bitmap keeps its source file locked.
+					// That lets the original be deleted and rewritten in the same name.
+					File.Copy(s, s + "1", true);
+					Bitmap map2 = new Bitmap(s + "1");
+					System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage(map2);
+					StringFormat f = new StringFormat();
+					// The casts depend on the list order Left/Center/Right and Top/Center/Bottom
+					// matching StringAlignment Near/Center/Far (0, 1, 2).
+					f.Alignment = (System.Drawing.StringAlignment)this.s22.SelectedIndex;
+					f.LineAlignment = (System.Drawing.StringAlignment)this.s23.SelectedIndex;
+					Brush b = Brushes.White;
+					int selectedIndex = this.s24.SelectedIndex;
+					int num2 = selectedIndex;
+					// Cases must follow the item order of the colour list.
+					switch (num2)
+					{
+					case 0:
+						b = Brushes.White;
+						break;
+					case 1:
+						b = Brushes.Black;
+						break;
+					case 2:
+						b = Brushes.Blue;
+						break;
+					case 3:
+						b = Brushes.Green;
+						break;
+					case 4:
+						b = Brushes.Yellow;
+						break;
+					case 5:
+						b = Brushes.Red;
+						break;
+					case 6:
+						b = Brushes.Pink;
+						break;
+					case 7:
+						b = Brushes.Brown;
+						break;
+					}
+					float pad = (float)this.s26.Value;
+					// Text is laid out inside the frame less the padding on every side. Example:
+					// 1280x720 with pad 5 gives a 1270x710 box at (5, 5).
+					gr.DrawString(sub, this.s25.Font, b, new System.Drawing.RectangleF(pad, pad, this.w1 - 2f * pad, this.h1 - 2f * pad), f);
+					File.Delete(s);
+					map2.Save(s, ImageFormat.Jpeg);
+					map2 = null;
+				}
+				bool flag18 = num % 10L == 0L;
+				if (flag18)
+				{
+					int percent = (int)(num - 1L) * 100;
+					// The frame rate is cast to int here, so 29.97 divides as 29.
+					percent /= (int)this.s33.Value;
+					percent /= (int)((double)this.dur + 0.1);
+					bool flag19 = percent > 100;
+					if (flag19)
+					{
+						percent = 100;
+					}
+					this.progressBar1.Value = percent;
+				}
+				num += 1L;
+				s = this.dir + "\\img" + num.ToString() + ".jpg";
+			}
+		}
+
+		private void putting()
+		{
+			// "-r" reuses the detected frame rate so output timing matches the extracted frames.
+			// Quotes are stripped from the output path to keep the argument quoting intact.
+			this.process1.StartInfo.Arguments = string.Concat(new string[]
+			{
+				"-f image2 -b ",
+				this.s32.Value.ToString(),
+				" -r ",
+				this.s33.Value.ToString(),
+				" -i \"",
+				this.dir,
+				"\\img%1d.jpg\"  -i \"",
+				this.dir,
+				"\\sound.mp3\" -y -sameq \"",
+				this.s31.Text.Replace("\"", ""),
+				"\""
+			});
+			this.process1.StartInfo.FileName = Application.StartupPath + "\\subdata\\ffmpeg.exe";
+			this.process1.Start();
+			while (!this.process1.StandardError.EndOfStream)
+			{
+				string st = this.process1.StandardError.ReadLine();
+				int tim = st.IndexOf("time=");
+				bool flag = tim > 0;
+				if (flag)
+				{
+					st = st.Substring(tim + 5);
+					st = st.Substring(0, st.IndexOf(" "));
+					float lastSecond = float.Parse(st.Substring(st.LastIndexOf(":") + 1));
+					st = st.Substring(0, st.LastIndexOf(":"));
+					lastSecond = float.Parse(st.Substring(st.LastIndexOf(":") + 1)) * 60f + lastSecond;
+					st = st.Substring(0, st.LastIndexOf(":"));
+					lastSecond = float.Parse(st) * 3600f + lastSecond;
+					lastSecond = lastSecond / this.dur * 100f;
+					this.progressBar1.Value = (int)lastSecond;
+				}
+			}
+			this.process1.WaitForExit();
+		}
+
+		private void button1_Click(object sender, EventArgs e)
+		{
+			bool flag = this.openFileDialog1.ShowDialog() == DialogResult.OK;
+			if (flag)
+			{
+				this.groupBox2.Enabled = false;
+				this.s31.Text = "Output file location";
+				this.s11.Text = this.openFileDialog1.FileName;
+				this.process1.StartInfo.Arguments = "-i \"" + this.s11.Text + "\"";
+				this.process1.StartInfo.FileName = Application.StartupPath + "\\subdata\\ffmpeg.exe";
+				this.process1.Start();
+				// Only a probe is run here, with no output named. The encoder prints stream
+				// details to stderr and adds the "At least one output file" note that is removed
+				// below.
+				string str = this.process1.StandardError.ReadToEnd();
+				str = str.Substring(str.IndexOf("mingw") + 15);
+				str = str.Replace("At least one output file must be specified", "");
+				bool flag2 = str.IndexOf(": Video:") >= 0;
+				if (flag2)
+				{
+					str = str.Substring(str.IndexOf("Duration:"));
+					// Example: "Duration: 00:01:30.50," gives 90.5 seconds.
+					string p = str.Substring(10);
+					p = p.Substring(0, p.IndexOf(","));
+					this.dur = float.Parse(p.Substring(p.LastIndexOf(":") + 1));
+					p = p.Substring(0, p.LastIndexOf(":"));
+					this.dur = float.Parse(p.Substring(p.LastIndexOf(":") + 1)) * 60f + this.dur;
+					p = p.Substring(0, p.LastIndexOf(":"));
+					this.dur = float.Parse(p) * 3600f + this.dur;
+					str = str.Replace(char.ConvertFromUtf32(13), "");
+					str = str.Replace(char.ConvertFromUtf32(10), "");
+					str = str.Replace(" Stream #0:", char.ConvertFromUtf32(13) + char.ConvertFromUtf32(10) + " ");
+					this.s12.Text = str;
+					string s = this.s11.Text;
+					// Example: "clip.avi" becomes "clip2.avi".
+					this.s31.Text = s.Substring(0, s.LastIndexOf(".")) + "2" + s.Substring(s.LastIndexOf("."));
+					int p3 = str.IndexOf(": Video:");
+					p = str.Substring(0, p3);
+					p = p.Substring(p.IndexOf("bitrate: ") + 9);
+					p = p.Substring(0, p.IndexOf(" "));
+					this.s32.Value = decimal.Parse(p);
+					str = str.Substring(p3);
+					int p4 = str.IndexOf("tbr,");
+					str = str.Substring(0, p4);
+					p3 = str.LastIndexOf(",") + 2;
+					// Takes the number just before "tbr," as the frame rate.
+					this.s33.Value = decimal.Parse(str.Substring(p3));
+					p3 = str.IndexOf(",") + 3;
+					p = str.Substring(p3);
+					p3 = p.IndexOf(",") + 2;
+					p = p.Substring(p3);
+					// Size is read from the field after the second comma of the video stream text.
+					// Example: "1280x720 " gives w1 1280 and h1 720.
+					this.w1 = float.Parse(p.Substring(0, p.IndexOf("x")));
+					p = p.Substring(p.IndexOf("x") + 1);
+					this.h1 = float.Parse(p.Substring(0, p.IndexOf(" ")));
+					this.groupBox2.Enabled = true;
+				}
+				else
+				{
+					this.s12.Text = "not Supported!";
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs on the worker thread. The stages must run in order: extract, draw subtitles, then
+		/// re-encode. Progress is reset between stages.
+		/// </summary>
+		private void Control()
+		{
+			this.groupBox1.Enabled = false;
+			this.groupBox2.Enabled = false;
+			this.s32.Enabled = false;
+			this.lbl2.Enabled = false;
+			this.s31.Enabled = false;
+			this.extract();
+			this.progressBar1.Value = 0;
+			this.s34.Text = "3/4: Joining subtitle";
+			this.change();
+			this.progressBar1.Value = 0;
+			this.s34.Text = "4/4: Putting together";
+			this.putting();
+			this.s34.Text = "Completed";
+			this.endjob();
+		}
+
+		private void button3_Click(object sender, EventArgs e)
+		{
+			System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
+			// The same button starts and cancels. Its text is the state, and endjob() sets it back
+			// to "Join".
+			bool flag = this.button3.Text == "Cancel";
+			if (flag)
+			{
+				this.t1.Abort();
+				try
+				{
+					this.process1.Kill();
+				}
+				catch (InvalidOperationException)
+				{
+				}
+				this.s34.Text = "Canceled";
+				this.endjob();
+			}
+			else
+			{
+				this.progressBar1.Value = 0;
+				this.t1 = new Thread(new ThreadStart(this.Control));
+				this.t1.Start();
+				this.button3.Text = "Cancel";
+			}
+		}
+
+		private void button2_Click(object sender, EventArgs e)
+		{
+			bool flag = this.openFileDialog1.ShowDialog() == DialogResult.OK;
+			if (flag)
+			{
+				this.groupBox3.Enabled = false;
+				this.s21.Text = this.openFileDialog1.FileName;
+				this.subLoad(this.s21.Text);
+				// Output settings open only when at least one entry was parsed.
+				bool flag2 = this.subs.Count == 0;
+				if (flag2)
+				{
+					this.s21.Text = "Can't detect any subtitle.";
+				}
+				else
+				{
+					this.groupBox3.Enabled = true;
+				}
+			}
+		}
+
+		private void button4_Click(object sender, EventArgs e)
+		{
+			bool flag = this.fontDialog1.ShowDialog() == DialogResult.OK;
+			if (flag)
+			{
+				this.s25.Font = this.fontDialog1.Font;
+			}
+		}
+
+		private void Form1_Load(object sender, EventArgs e)
+		{
+			// Defaults are Center, Bottom and White. The Font button's Font holds the font used to
+			// draw.
+			this.s22.SelectedIndex = 1;
+			this.s23.SelectedIndex = 2;
+			this.s24.SelectedIndex = 0;
+			this.s25.Font = this.fontDialog1.Font;
+		}
+
+		private void toolStripStatusLabel1_Click(object sender, EventArgs e)
+		{
+			SubtitleJoiner.Form2 about = new SubtitleJoiner.Form2();
+			about.Show();
+		}
+
+		private struct myTime
+		{
+			public short hh;
+			public short mm;
+			public short ss;
+			public short mi;
+
+			/// <summary>
+			/// Borrows first so negative fields become non-negative, then carries overflow.
+			/// Example: mi 1500 becomes ss+1, mi 500.
+			/// </summary>
+			public void check()
+			{
+				while (this.mi < 0)
+				{
+					this.ss -= 1;
+					this.mi += 1000;
+				}
+				while (this.ss < 0)
+				{
+					this.mm -= 1;
+					this.ss += 60;
+				}
+				while (this.mm < 0)
+				{
+					this.hh -= 1;
+					this.mm += 60;
+				}
+				bool flag = this.mi > 999;
+				if (flag)
+				{
+					this.ss += (short)(this.mi / 1000);
+					this.mi %= 1000;
+				}
+				bool flag2 = this.ss > 59;
+				if (flag2)
+				{
+					this.mm += (short)(this.ss / 60);
+					this.ss %= 60;
+				}
+				bool flag3 = this.mm > 59;
+				if (flag3)
+				{
+					this.hh += (short)(this.mm / 60);
+					this.mm %= 60;
+				}
+			}
+
+			public string ToString(bool mili)
+			{
+				bool flag = mili;
+				string result;
+				if (flag)
+				{
+					// Example: 1:2:3.45 gives "01:02:03.045".
+					result = this.hh.ToString().PadLeft(2, '0') + ":" + this.mm.ToString().PadLeft(2, '0') + ":" + this.ss.ToString().PadLeft(2, '0') + "." + this.mi.ToString().PadLeft(3, '0');
+				}
+				else
+				{
+					result = this.hh.ToString().PadLeft(2, '0') + ":" + this.mm.ToString().PadLeft(2, '0') + ":" + this.ss.ToString().PadLeft(2, '0');
+				}
+				return result;
+			}
+		}
+
+		private struct sub
+		{
+			public string str;
+			/// <summary>
+			/// In change(), a is compared as the start time and b as the end time.
+			/// </summary>
+			public SetSubtitle.Form1.myTime a;
+			public SetSubtitle.Form1.myTime b;
+		}
+	}
+}
