@@ -464,7 +464,7 @@ namespace SetSubtitle
 						}
 						s2.str = "";
 						// Text runs until a blank line, the next timing line or end of file.
-						while (!(a == "" | a == " " | a.IndexOf("-->") >= 0 | s.EndOfStream))
+						while (!(a == "" | a == " " | a.IndexOf("-->") >= 0))
 						{
 							bool flag2 = s2.str != "";
 							if (flag2)
@@ -475,7 +475,7 @@ namespace SetSubtitle
 							{
 								s2.str = a;
 							}
-							a = s.ReadLine();
+							a = s.EndOfStream ? "" : s.ReadLine();
 						}
 						this.subs.Add(s2);
 					}
