@@ -508,7 +508,7 @@ namespace SetSubtitle
 		private void extract()
 		{
 			// Takes the first unused dir<i> so a run never reuses another run's frames.
-			this.dir = Application.StartupPath + "\\subdata\\dir";
+			this.dir = Application.StartupPath + "/subdata/dir";
 			int i = 1;
 			while (true)
 			{
@@ -527,7 +527,7 @@ namespace SetSubtitle
 				this.s11.Text,
 				"\" -sameq -f image2 \"",
 				this.dir,
-				"\\img%1d.jpg\""
+				"/img%1d.jpg\""
 			});
 			this.process1.StartInfo.FileName = Application.StartupPath + "\\subdata\\ffmpeg.exe";
 			this.s34.Text = "1/4: Extracting frames";
@@ -561,7 +561,7 @@ namespace SetSubtitle
 				this.s11.Text,
 				"\" \"",
 				this.dir,
-				"\\sound.mp3\""
+				"/sound.mp3\""
 			});
 			this.s34.Text = "2/4: Extracting sound";
 			this.process1.Start();
@@ -589,7 +589,7 @@ namespace SetSubtitle
 		private void change()
 		{
 			long num = 1L;
-			string s = this.dir + "\\img" + num.ToString() + ".jpg";
+			string s = this.dir + "/img" + num.ToString() + ".jpg";
 			SetSubtitle.Form1.myTime t2 = default(SetSubtitle.Form1.myTime);
 			// Relies on frames numbered img1.jpg, img2.jpg, … with no gaps. The loop stops at the
 			// first missing number.
@@ -806,7 +806,7 @@ namespace SetSubtitle
 					this.progressBar1.Value = percent;
 				}
 				num += 1L;
-				s = this.dir + "\\img" + num.ToString() + ".jpg";
+				s = this.dir + "/img" + num.ToString() + ".jpg";
 			}
 		}
 
@@ -822,9 +822,9 @@ namespace SetSubtitle
 				this.s33.Value.ToString(),
 				" -i \"",
 				this.dir,
-				"\\img%1d.jpg\"  -i \"",
+				"/img%1d.jpg\"  -i \"",
 				this.dir,
-				"\\sound.mp3\" -y -sameq \"",
+				"/sound.mp3\" -y -sameq \"",
 				this.s31.Text.Replace("\"", ""),
 				"\""
 			});

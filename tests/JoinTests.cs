@@ -1,0 +1,202 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using SetSubtitle;
+using Xunit;
+using static SubtitleJoiner.Tests.Form1Tests;
+
+namespace SubtitleJoiner.Tests
+{
+	// Video, Join and Cancel run the encoder from subdata/ beside the running program, which is
+	// the test host here: the build's copy is put there for the tests, then removed.
+	[Collection("WinForms")]
+	public class JoinTests : IDisposable
+	{
+		// Mono's file dialog remembers the folder of the last file picked, and falls back to a
+		// Desktop folder that may not exist once that folder is gone: the work folder is kept, empty.
+		private readonly string work = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "work");
+
+		private readonly string subdata = Application.StartupPath + "/subdata";
+
+		private readonly bool ownSubdata;
+
+		public JoinTests()
+		{
+			Directory.CreateDirectory(this.work);
+			this.ownSubdata = !File.Exists(this.subdata + "/ffmpeg.exe");
+			if (this.ownSubdata)
+			{
+				Directory.CreateDirectory(this.subdata);
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "subdata/ffmpeg.exe"), this.subdata + "/ffmpeg.exe");
+			}
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(this.work, true);
+			Directory.CreateDirectory(this.work);
+			if (this.ownSubdata)
+			{
+				Directory.Delete(this.subdata, true);
+			}
+		}
+
+		private static string Ffmpeg(string arguments)
+		{
+			Process p = Process.Start(new ProcessStartInfo("ffmpeg", "-y " + arguments) { UseShellExecute = false, RedirectStandardError = true });
+			string log = p.StandardError.ReadToEnd();
+			p.WaitForExit();
+			return log;
+		}
+
+		private string Clip(string name, string video, int seconds)
+		{
+			string path = Path.Combine(this.work, name);
+			// The sound ends a second early: Join's progress bar takes no value past the probed
+			// duration, which re-encoded sound can reach (see README).
+			Ffmpeg("-f lavfi -i " + video + "=size=320x240:rate=25:duration=" + seconds + " -f lavfi -i sine=frequency=440:duration=" + (seconds - 1) + " -pix_fmt yuv420p \"" + path + "\"");
+			return path;
+		}
+
+		// Answers the file dialog that the button opens with the given file: its Open button is
+		// clicked once the dialog is up.
+		private static void Pick(Form1 form, string button, string path)
+		{
+			Field<OpenFileDialog>(form, "openFileDialog1").FileName = path;
+			System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 };
+			answer.Tick += delegate
+			{
+				// The dialog is Mono's own window; without a window manager it is never active.
+				foreach (Form open in Application.OpenForms)
+				{
+					Button openButton = OpenButton(open);
+					if (openButton != null)
+					{
+						answer.Stop();
+						openButton.PerformClick();
+						return;
+					}
+				}
+			};
+			answer.Start();
+			Field<Button>(form, button).PerformClick();
+			answer.Dispose();
+		}
+
+		private static Button OpenButton(Control parent)
+		{
+			if (parent == null || parent is Form1)
+			{
+				return null;
+			}
+			foreach (Control c in parent.Controls)
+			{
+				Button found = c is Button && c.Text == "Open" ? (Button)c : OpenButton(c);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		private static int Bright(Bitmap frame, int top, int bottom)
+		{
+			int count = 0;
+			for (int y = top; y < bottom; y++)
+			{
+				for (int x = 0; x < frame.Width; x++)
+				{
+					Color c = frame.GetPixel(x, y);
+					if (c.R + c.G + c.B > 384)
+					{
+						count++;
+					}
+				}
+			}
+			return count;
+		}
+
+		[Fact]
+		public void VideoProbesClipAndRejectsOtherFiles()
+		{
+			string clip = this.Clip("clip.avi", "testsrc", 3);
+			string text = Path.Combine(this.work, "notes.txt");
+			File.WriteAllText(text, "not a video");
+			using (Form1 form = ShowForm1())
+			{
+				Pick(form, "button1", clip);
+				Assert.InRange(Field<float>(form, "dur"), 3f, 3.1f);
+				string bitrate = Ffmpeg("-i \"" + clip + "\"");
+				bitrate = bitrate.Substring(bitrate.IndexOf("bitrate: ") + 9);
+				Assert.Equal(decimal.Parse(bitrate.Substring(0, bitrate.IndexOf(" "))), Field<NumericUpDown>(form, "s32").Value);
+				Assert.Equal(25m, Field<NumericUpDown>(form, "s33").Value);
+				Assert.Equal(new[] { 320f, 240f }, new[] { Field<float>(form, "w1"), Field<float>(form, "h1") });
+				Assert.Equal(Path.Combine(this.work, "clip2.avi"), Field<TextBox>(form, "s31").Text);
+				Assert.True(Field<GroupBox>(form, "groupBox2").Enabled);
+
+				Pick(form, "button1", text);
+				Assert.Equal("not Supported!", Field<TextBox>(form, "s12").Text);
+				Assert.False(Field<GroupBox>(form, "groupBox2").Enabled);
+			}
+		}
+
+		[Fact]
+		public void JoinDrawsEachSubtitleOnFramesInItsTimeRange()
+		{
+			string clip = this.Clip("black.mp4", "color", 3);
+			string srt = Path.Combine(this.work, "black.srt");
+			File.WriteAllText(srt, "1\r\n00:00:01,000 --> 00:00:02,000\r\nHello\r\n");
+			using (Form1 form = ShowForm1())
+			{
+				Pick(form, "button1", clip);
+				Pick(form, "button2", srt);
+				// The worker's own start, run here on the test's thread.
+				typeof(Form1).GetMethod("Control", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+				Assert.Equal("Completed", Field<ToolStripStatusLabel>(form, "s34").Text);
+				Assert.False(Directory.Exists(Field<string>(form, "dir")));
+			}
+			string frames = Path.Combine(this.work, "frames");
+			Directory.CreateDirectory(frames);
+			Ffmpeg("-i \"" + Path.Combine(this.work, "black2.mp4") + "\" \"" + frames + "/f%d.png\"");
+			Assert.Equal(75, Directory.GetFiles(frames).Length);
+			// White text, centred at the bottom, from 1 s to 2 s: frame 38 is at 1.48 s.
+			using (Bitmap before = new Bitmap(frames + "/f13.png"), inside = new Bitmap(frames + "/f38.png"), after = new Bitmap(frames + "/f63.png"))
+			{
+				Assert.Equal(0, Bright(before, 0, 240));
+				Assert.Equal(0, Bright(inside, 0, 160));
+				Assert.InRange(Bright(inside, 160, 240), 20, 5000);
+				Assert.Equal(0, Bright(after, 0, 240));
+			}
+		}
+
+		[Fact]
+		public void CancelStopsJoinAndRemovesItsWorkFolder()
+		{
+			string clip = this.Clip("long.mp4", "testsrc", 60);
+			string srt = Path.Combine(this.work, "long.srt");
+			File.WriteAllText(srt, "1\r\n00:00:01,000 --> 00:00:02,000\r\nHello\r\n");
+			using (Form1 form = ShowForm1())
+			{
+				Pick(form, "button1", clip);
+				Pick(form, "button2", srt);
+				Button join = Field<Button>(form, "button3");
+				join.PerformClick();
+				Assert.Equal("Cancel", join.Text);
+				for (int wait = 0; wait < 1200 && !(Directory.Exists(Field<string>(form, "dir")) && Directory.GetFiles(Field<string>(form, "dir")).Length > 0); wait++)
+				{
+					Thread.Sleep(50);
+				}
+				join.PerformClick();
+				Assert.True(Field<Thread>(form, "t1").Join(10000));
+				Assert.Equal("Canceled", Field<ToolStripStatusLabel>(form, "s34").Text);
+				Assert.Equal("Join", join.Text);
+				Assert.False(Directory.Exists(Field<string>(form, "dir")));
+			}
+		}
+	}
+}
