@@ -87,6 +87,17 @@ namespace SubtitleJoiner.Tests
 			answer.Dispose();
 		}
 
+		// Runs the Video and Subtitle steps on the clip, with one subtitle from 1 s to 2 s.
+		private static Form1 Ready(string clip)
+		{
+			string srt = Path.ChangeExtension(clip, ".srt");
+			File.WriteAllText(srt, "1\r\n00:00:01,000 --> 00:00:02,000\r\nHello\r\n");
+			Form1 form = ShowForm1();
+			Pick(form, "button1", clip);
+			Pick(form, "button2", srt);
+			return form;
+		}
+
 		private static Button OpenButton(Control parent)
 		{
 			if (parent == null || parent is Form1)
@@ -148,13 +159,8 @@ namespace SubtitleJoiner.Tests
 		[Fact]
 		public void JoinDrawsEachSubtitleOnFramesInItsTimeRange()
 		{
-			string clip = this.Clip("black.mp4", "color", 3);
-			string srt = Path.Combine(this.work, "black.srt");
-			File.WriteAllText(srt, "1\r\n00:00:01,000 --> 00:00:02,000\r\nHello\r\n");
-			using (Form1 form = ShowForm1())
+			using (Form1 form = Ready(this.Clip("black.mp4", "color", 3)))
 			{
-				Pick(form, "button1", clip);
-				Pick(form, "button2", srt);
 				// The worker's own start, run here on the test's thread.
 				typeof(Form1).GetMethod("Control", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
 				Assert.Equal("Completed", Field<ToolStripStatusLabel>(form, "s34").Text);
@@ -177,13 +183,8 @@ namespace SubtitleJoiner.Tests
 		[Fact]
 		public void CancelStopsJoinAndRemovesItsWorkFolder()
 		{
-			string clip = this.Clip("long.mp4", "testsrc", 60);
-			string srt = Path.Combine(this.work, "long.srt");
-			File.WriteAllText(srt, "1\r\n00:00:01,000 --> 00:00:02,000\r\nHello\r\n");
-			using (Form1 form = ShowForm1())
+			using (Form1 form = Ready(this.Clip("long.mp4", "testsrc", 60)))
 			{
-				Pick(form, "button1", clip);
-				Pick(form, "button2", srt);
 				Button join = Field<Button>(form, "button3");
 				join.PerformClick();
 				Assert.Equal("Cancel", join.Text);
