@@ -416,8 +416,8 @@ namespace SetSubtitle
 			{
 				// Encoding.Default is the system ANSI code page. Any exception ends loading and
 				// keeps the entries added so far.
-				StreamReader s = new StreamReader(path, System.Text.Encoding.Default);
 				this.subs.Clear();
+				StreamReader s = new StreamReader(path, System.Text.Encoding.Default);
 				string a = "";
 				while (!s.EndOfStream)
 				{
@@ -480,6 +480,7 @@ namespace SetSubtitle
 						this.subs.Add(s2);
 					}
 				}
+				s.Close();
 			}
 			catch
 			{
@@ -530,7 +531,10 @@ namespace SetSubtitle
 				"/img%1d.jpg\""
 			});
 			this.process1.StartInfo.FileName = Application.StartupPath + "\\subdata\\ffmpeg.exe";
-			this.s34.Text = "1/4: Extracting frames";
+			this.Invoke(new MethodInvoker(delegate
+			{
+				this.s34.Text = "1/4: Extracting frames";
+			}));
 			this.process1.Start();
 			// stderr is read to the end before WaitForExit so the redirected pipe keeps draining
 			// while the process runs.
@@ -550,11 +554,18 @@ namespace SetSubtitle
 					st = st.Substring(0, st.LastIndexOf(":"));
 					lastSecond = float.Parse(st) * 3600f + lastSecond;
 					lastSecond = lastSecond / this.dur * 100f;
-					this.progressBar1.Value = (int)lastSecond;
+					this.Invoke(new MethodInvoker(delegate
+					{
+						// A time past the probed duration, or a duration of 0, shows as 100.
+						this.progressBar1.Value = lastSecond < 100f ? (int)lastSecond : 100;
+					}));
 				}
 			}
 			this.process1.WaitForExit();
-			this.progressBar1.Value = 0;
+			this.Invoke(new MethodInvoker(delegate
+			{
+				this.progressBar1.Value = 0;
+			}));
 			this.process1.StartInfo.Arguments = string.Concat(new string[]
 			{
 				"-i \"",
@@ -563,7 +574,10 @@ namespace SetSubtitle
 				this.dir,
 				"/sound.mp3\""
 			});
-			this.s34.Text = "2/4: Extracting sound";
+			this.Invoke(new MethodInvoker(delegate
+			{
+				this.s34.Text = "2/4: Extracting sound";
+			}));
 			this.process1.Start();
 			while (!this.process1.StandardError.EndOfStream)
 			{
@@ -580,7 +594,10 @@ namespace SetSubtitle
 					st2 = st2.Substring(0, st2.LastIndexOf(":"));
 					lastSecond2 = float.Parse(st2) * 3600f + lastSecond2;
 					lastSecond2 = lastSecond2 / this.dur * 100f;
-					this.progressBar1.Value = (int)lastSecond2;
+					this.Invoke(new MethodInvoker(delegate
+					{
+						this.progressBar1.Value = lastSecond2 < 100f ? (int)lastSecond2 : 100;
+					}));
 				}
 			}
 			this.process1.WaitForExit();
@@ -789,6 +806,9 @@ namespace SetSubtitle
 					gr.DrawString(sub, this.s25.Font, b, new System.Drawing.RectangleF(pad, pad, this.w1 - 2f * pad, this.h1 - 2f * pad), f);
 					File.Delete(s);
 					map2.Save(s, ImageFormat.Jpeg);
+					gr.Dispose();
+					f.Dispose();
+					map2.Dispose();
 					map2 = null;
 				}
 				bool flag18 = num % 10L == 0L;
@@ -797,13 +817,16 @@ namespace SetSubtitle
 					int percent = (int)(num - 1L) * 100;
 					// The frame rate is cast to int here, so 29.97 divides as 29.
 					percent /= (int)this.s33.Value;
-					percent /= (int)((double)this.dur + 0.1);
+					percent /= Math.Max((int)((double)this.dur + 0.1), 1);
 					bool flag19 = percent > 100;
 					if (flag19)
 					{
 						percent = 100;
 					}
-					this.progressBar1.Value = percent;
+					this.Invoke(new MethodInvoker(delegate
+					{
+						this.progressBar1.Value = percent;
+					}));
 				}
 				num += 1L;
 				s = this.dir + "/img" + num.ToString() + ".jpg";
@@ -845,7 +868,10 @@ namespace SetSubtitle
 					st = st.Substring(0, st.LastIndexOf(":"));
 					lastSecond = float.Parse(st) * 3600f + lastSecond;
 					lastSecond = lastSecond / this.dur * 100f;
-					this.progressBar1.Value = (int)lastSecond;
+					this.Invoke(new MethodInvoker(delegate
+					{
+						this.progressBar1.Value = lastSecond < 100f ? (int)lastSecond : 100;
+					}));
 				}
 			}
 			this.process1.WaitForExit();
@@ -875,6 +901,8 @@ namespace SetSubtitle
 					// Example: "Duration: 00:01:30.50," gives 90.5 seconds.
 					string p = str.Substring(10);
 					p = p.Substring(0, p.IndexOf(","));
+					// "Duration: N/A," (no length known, as in a live recording) counts as 0 seconds.
+					p = p.Replace("N/A", "00:00:00");
 					this.dur = float.Parse(p.Substring(p.LastIndexOf(":") + 1));
 					p = p.Substring(0, p.LastIndexOf(":"));
 					this.dur = float.Parse(p.Substring(p.LastIndexOf(":") + 1)) * 60f + this.dur;
@@ -891,7 +919,12 @@ namespace SetSubtitle
 					p = str.Substring(0, p3);
 					p = p.Substring(p.IndexOf("bitrate: ") + 9);
 					p = p.Substring(0, p.IndexOf(" "));
-					this.s32.Value = decimal.Parse(p);
+					// "bitrate: N/A" keeps the bitrate already set, which can be changed by hand.
+					bool flag3 = p != "N/A";
+					if (flag3)
+					{
+						this.s32.Value = decimal.Parse(p);
+					}
 					str = str.Substring(p3);
 					int p4 = str.IndexOf("tbr,");
 					str = str.Substring(0, p4);
@@ -899,7 +932,9 @@ namespace SetSubtitle
 					// Takes the number just before "tbr," as the frame rate.
 					this.s33.Value = decimal.Parse(str.Substring(p3));
 					p3 = str.IndexOf(",") + 3;
-					p = str.Substring(p3);
+					// Notes in brackets are dropped, as their commas would shift the fields. Example:
+					// "yuv420p(tv, progressive), 1280x720" gives "yuv420p, 1280x720".
+					p = System.Text.RegularExpressions.Regex.Replace(str.Substring(p3), "\\([^)]*\\)", "");
 					p3 = p.IndexOf(",") + 2;
 					p = p.Substring(p3);
 					// Size is read from the field after the second comma of the video stream text.
@@ -922,20 +957,35 @@ namespace SetSubtitle
 		/// </summary>
 		private void Control()
 		{
-			this.groupBox1.Enabled = false;
-			this.groupBox2.Enabled = false;
-			this.s32.Enabled = false;
-			this.lbl2.Enabled = false;
-			this.s31.Enabled = false;
+			// The controls belong to the window's thread: every change to them is handed to it.
+			this.Invoke(new MethodInvoker(delegate
+			{
+				this.groupBox1.Enabled = false;
+				this.groupBox2.Enabled = false;
+				this.s32.Enabled = false;
+				this.lbl2.Enabled = false;
+				this.s31.Enabled = false;
+			}));
 			this.extract();
-			this.progressBar1.Value = 0;
-			this.s34.Text = "3/4: Joining subtitle";
+			this.Invoke(new MethodInvoker(delegate
+			{
+				this.progressBar1.Value = 0;
+				this.s34.Text = "3/4: Joining subtitle";
+			}));
 			this.change();
-			this.progressBar1.Value = 0;
-			this.s34.Text = "4/4: Putting together";
+			this.Invoke(new MethodInvoker(delegate
+			{
+				this.progressBar1.Value = 0;
+				this.s34.Text = "4/4: Putting together";
+			}));
 			this.putting();
-			this.s34.Text = "Completed";
-			this.endjob();
+			this.Invoke(new MethodInvoker(delegate
+			{
+				// The encoder ends with a code other than 0 when no output was written, as for a video
+				// with no sound.
+				this.s34.Text = this.process1.ExitCode == 0 ? "Completed" : "Failed";
+				this.endjob();
+			}));
 		}
 
 		private void button3_Click(object sender, EventArgs e)

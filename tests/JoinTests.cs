@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using SetSubtitle;
@@ -56,10 +55,27 @@ namespace SubtitleJoiner.Tests
 		private string Clip(string name, string video, int seconds)
 		{
 			string path = Path.Combine(this.work, name);
-			// The sound ends a second early: Join's progress bar takes no value past the probed
-			// duration, which re-encoded sound can reach (see README).
-			Ffmpeg("-f lavfi -i " + video + "=size=320x240:rate=25:duration=" + seconds + " -f lavfi -i sine=frequency=440:duration=" + (seconds - 1) + " -pix_fmt yuv420p \"" + path + "\"");
+			Ffmpeg("-f lavfi -i " + video + "=size=320x240:rate=25:duration=" + seconds + " -f lavfi -i sine=frequency=440:duration=" + seconds + " -pix_fmt yuv420p \"" + path + "\"");
 			return path;
+		}
+
+		// A clip with no sound, written as a live recording: its length and bitrate are unknown.
+		private string LiveClip()
+		{
+			string path = Path.Combine(this.work, "live.mkv");
+			Ffmpeg("-f lavfi -i testsrc=size=320x240:rate=25:duration=1 -pix_fmt yuv420p -live 1 \"" + path + "\"");
+			return path;
+		}
+
+		// Clicks Join and lets the window run until the worker ends; returns the status it ends with.
+		private static string Join(Form1 form)
+		{
+			Field<Button>(form, "button3").PerformClick();
+			while (!Field<Thread>(form, "t1").Join(10))
+			{
+				Application.DoEvents();
+			}
+			return Field<ToolStripStatusLabel>(form, "s34").Text;
 		}
 
 		// Answers the file dialog that the button opens with the given file: its Open button is
@@ -150,6 +166,14 @@ namespace SubtitleJoiner.Tests
 				Assert.Equal(Path.Combine(this.work, "clip2.avi"), Field<TextBox>(form, "s31").Text);
 				Assert.True(Field<GroupBox>(form, "groupBox2").Enabled);
 
+				// Duration and bitrate "N/A", and "(tv, progressive)" before the size.
+				decimal bitrateSet = Field<NumericUpDown>(form, "s32").Value;
+				Pick(form, "button1", this.LiveClip());
+				Assert.Equal(0f, Field<float>(form, "dur"));
+				Assert.Equal(bitrateSet, Field<NumericUpDown>(form, "s32").Value);
+				Assert.Equal(new[] { 320f, 240f }, new[] { Field<float>(form, "w1"), Field<float>(form, "h1") });
+				Assert.True(Field<GroupBox>(form, "groupBox2").Enabled);
+
 				Pick(form, "button1", text);
 				Assert.Equal("not Supported!", Field<TextBox>(form, "s12").Text);
 				Assert.False(Field<GroupBox>(form, "groupBox2").Enabled);
@@ -159,11 +183,16 @@ namespace SubtitleJoiner.Tests
 		[Fact]
 		public void JoinDrawsEachSubtitleOnFramesInItsTimeRange()
 		{
+			// The re-encoded sound runs a little past the probed duration of an .mp4.
 			using (Form1 form = Ready(this.Clip("black.mp4", "color", 3)))
 			{
-				// The worker's own start, run here on the test's thread.
-				typeof(Form1).GetMethod("Control", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
-				Assert.Equal("Completed", Field<ToolStripStatusLabel>(form, "s34").Text);
+				bool offThread = false;
+				Field<ToolStripStatusLabel>(form, "s34").TextChanged += delegate
+				{
+					offThread |= form.InvokeRequired;
+				};
+				Assert.Equal("Completed", Join(form));
+				Assert.False(offThread);
 				Assert.False(Directory.Exists(Field<string>(form, "dir")));
 			}
 			string frames = Path.Combine(this.work, "frames");
@@ -178,6 +207,13 @@ namespace SubtitleJoiner.Tests
 				Assert.InRange(Bright(inside, 160, 240), 20, 5000);
 				Assert.Equal(0, Bright(after, 0, 240));
 			}
+
+			// No sound to put back, and a length of 0 for the progress bar.
+			using (Form1 form = Ready(this.LiveClip()))
+			{
+				Assert.Equal("Failed", Join(form));
+				Assert.False(Directory.Exists(Field<string>(form, "dir")));
+			}
 		}
 
 		[Fact]
@@ -190,6 +226,7 @@ namespace SubtitleJoiner.Tests
 				Assert.Equal("Cancel", join.Text);
 				for (int wait = 0; wait < 1200 && !(Directory.Exists(Field<string>(form, "dir")) && Directory.GetFiles(Field<string>(form, "dir")).Length > 0); wait++)
 				{
+					Application.DoEvents();
 					Thread.Sleep(50);
 				}
 				join.PerformClick();
