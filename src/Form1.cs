@@ -25,19 +25,19 @@ namespace SetSubtitle
 
 		private GroupBox groupBox3;
 
-		private TextBox s12;
+		private TextBox videoInfoBox;
 
-		private TextBox s11;
+		private TextBox videoFileBox;
 
 		private Button button1;
 
-		private TextBox s21;
+		private TextBox subtitleFileBox;
 
 		private Button button2;
 
 		private Button button3;
 
-		private TextBox s31;
+		private TextBox outputFileBox;
 
 		private OpenFileDialog openFileDialog1;
 
@@ -47,38 +47,38 @@ namespace SetSubtitle
 		/// </summary>
 		private Process process1;
 
-		private Button s25;
+		private Button fontButton;
 
 		/// <summary>
 		/// Hidden. Holds the frame rate, 25.00 by default (2500 at scale 2), and is set from the
 		/// probe.
 		/// </summary>
-		private NumericUpDown s33;
+		private NumericUpDown frameRateBox;
 
 		/// <summary>
 		/// Bitrate, 800.00 by default, and is set from the probed bitrate.
 		/// </summary>
-		private NumericUpDown s32;
+		private NumericUpDown bitrateBox;
 
-		private ComboBox s23;
+		private ComboBox verticalAlignBox;
 
-		private ComboBox s22;
+		private ComboBox horizontalAlignBox;
 
 		private FontDialog fontDialog1;
 
-		private ComboBox s24;
+		private ComboBox colorBox;
 
 		private Label label1;
 
-		private NumericUpDown s26;
+		private NumericUpDown paddingBox;
 
 		private StatusStrip statusStrip1;
 
-		private ToolStripStatusLabel s34;
+		private ToolStripStatusLabel statusLabel;
 
 		private ToolStripProgressBar progressBar1;
 
-		private Label lbl2;
+		private Label bitrateLabel;
 
 		private ToolStripStatusLabel toolStripStatusLabel1;
 
@@ -114,41 +114,41 @@ namespace SetSubtitle
 		{
 			ComponentResourceManager resources = new ComponentResourceManager(typeof(Form1));
 			this.groupBox1 = new GroupBox();
-			this.s12 = new TextBox();
-			this.s11 = new TextBox();
+			this.videoInfoBox = new TextBox();
+			this.videoFileBox = new TextBox();
 			this.button1 = new Button();
-			this.s33 = new NumericUpDown();
+			this.frameRateBox = new NumericUpDown();
 			this.groupBox2 = new GroupBox();
 			this.label1 = new Label();
-			this.s26 = new NumericUpDown();
-			this.s24 = new ComboBox();
-			this.s23 = new ComboBox();
-			this.s22 = new ComboBox();
-			this.s25 = new Button();
-			this.s21 = new TextBox();
+			this.paddingBox = new NumericUpDown();
+			this.colorBox = new ComboBox();
+			this.verticalAlignBox = new ComboBox();
+			this.horizontalAlignBox = new ComboBox();
+			this.fontButton = new Button();
+			this.subtitleFileBox = new TextBox();
 			this.button2 = new Button();
 			this.groupBox3 = new GroupBox();
-			this.lbl2 = new Label();
-			this.s32 = new NumericUpDown();
-			this.s31 = new TextBox();
+			this.bitrateLabel = new Label();
+			this.bitrateBox = new NumericUpDown();
+			this.outputFileBox = new TextBox();
 			this.button3 = new Button();
 			this.openFileDialog1 = new OpenFileDialog();
 			this.process1 = new Process();
 			this.fontDialog1 = new FontDialog();
 			this.statusStrip1 = new StatusStrip();
-			this.s34 = new ToolStripStatusLabel();
+			this.statusLabel = new ToolStripStatusLabel();
 			this.progressBar1 = new ToolStripProgressBar();
 			this.toolStripStatusLabel1 = new ToolStripStatusLabel();
 			this.groupBox1.SuspendLayout();
-			this.s33.BeginInit();
+			this.frameRateBox.BeginInit();
 			this.groupBox2.SuspendLayout();
-			this.s26.BeginInit();
+			this.paddingBox.BeginInit();
 			this.groupBox3.SuspendLayout();
-			this.s32.BeginInit();
+			this.bitrateBox.BeginInit();
 			this.statusStrip1.SuspendLayout();
 			base.SuspendLayout();
-			this.groupBox1.Controls.Add(this.s12);
-			this.groupBox1.Controls.Add(this.s11);
+			this.groupBox1.Controls.Add(this.videoInfoBox);
+			this.groupBox1.Controls.Add(this.videoFileBox);
 			this.groupBox1.Controls.Add(this.button1);
 			this.groupBox1.Font = new System.Drawing.Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 178);
 			this.groupBox1.Location = new System.Drawing.Point(12, 12);
@@ -157,20 +157,20 @@ namespace SetSubtitle
 			this.groupBox1.TabIndex = 0;
 			this.groupBox1.TabStop = false;
 			this.groupBox1.Text = "Step1. Input video file (all video files)";
-			this.s12.Location = new System.Drawing.Point(173, 48);
-			this.s12.Multiline = true;
-			this.s12.Name = "s12";
-			this.s12.ReadOnly = true;
-			this.s12.ScrollBars = ScrollBars.Both;
-			this.s12.Size = new System.Drawing.Size(458, 48);
-			this.s12.TabIndex = 5;
-			this.s12.Text = "Status: Not loaded!";
-			this.s11.Location = new System.Drawing.Point(173, 21);
-			this.s11.Name = "s11";
-			this.s11.ReadOnly = true;
-			this.s11.Size = new System.Drawing.Size(458, 21);
-			this.s11.TabIndex = 4;
-			this.s11.Text = "Video file location";
+			this.videoInfoBox.Location = new System.Drawing.Point(173, 48);
+			this.videoInfoBox.Multiline = true;
+			this.videoInfoBox.Name = "videoInfoBox";
+			this.videoInfoBox.ReadOnly = true;
+			this.videoInfoBox.ScrollBars = ScrollBars.Both;
+			this.videoInfoBox.Size = new System.Drawing.Size(458, 48);
+			this.videoInfoBox.TabIndex = 5;
+			this.videoInfoBox.Text = "Status: Not loaded!";
+			this.videoFileBox.Location = new System.Drawing.Point(173, 21);
+			this.videoFileBox.Name = "videoFileBox";
+			this.videoFileBox.ReadOnly = true;
+			this.videoFileBox.Size = new System.Drawing.Size(458, 21);
+			this.videoFileBox.TabIndex = 4;
+			this.videoFileBox.Text = "Video file location";
 			this.button1.Font = new System.Drawing.Font("Tahoma", 11.25f, FontStyle.Bold, GraphicsUnit.Point, 178);
 			this.button1.Location = new System.Drawing.Point(7, 21);
 			this.button1.Name = "button1";
@@ -179,33 +179,33 @@ namespace SetSubtitle
 			this.button1.Text = "Video";
 			this.button1.UseVisualStyleBackColor = true;
 			this.button1.Click += this.button1_Click;
-			this.s33.DecimalPlaces = 2;
-			this.s33.Location = new System.Drawing.Point(572, 21);
-			this.s33.Maximum = new decimal(new int[]
+			this.frameRateBox.DecimalPlaces = 2;
+			this.frameRateBox.Location = new System.Drawing.Point(572, 21);
+			this.frameRateBox.Maximum = new decimal(new int[]
 			{
 				1000,
 				0,
 				0,
 				0
 			});
-			this.s33.Name = "s33";
-			this.s33.Size = new System.Drawing.Size(58, 21);
-			this.s33.TabIndex = 16;
-			this.s33.Value = new decimal(new int[]
+			this.frameRateBox.Name = "frameRateBox";
+			this.frameRateBox.Size = new System.Drawing.Size(58, 21);
+			this.frameRateBox.TabIndex = 16;
+			this.frameRateBox.Value = new decimal(new int[]
 			{
 				2500,
 				0,
 				0,
 				131072
 			});
-			this.s33.Visible = false;
+			this.frameRateBox.Visible = false;
 			this.groupBox2.Controls.Add(this.label1);
-			this.groupBox2.Controls.Add(this.s26);
-			this.groupBox2.Controls.Add(this.s24);
-			this.groupBox2.Controls.Add(this.s23);
-			this.groupBox2.Controls.Add(this.s22);
-			this.groupBox2.Controls.Add(this.s25);
-			this.groupBox2.Controls.Add(this.s21);
+			this.groupBox2.Controls.Add(this.paddingBox);
+			this.groupBox2.Controls.Add(this.colorBox);
+			this.groupBox2.Controls.Add(this.verticalAlignBox);
+			this.groupBox2.Controls.Add(this.horizontalAlignBox);
+			this.groupBox2.Controls.Add(this.fontButton);
+			this.groupBox2.Controls.Add(this.subtitleFileBox);
 			this.groupBox2.Controls.Add(this.button2);
 			this.groupBox2.Enabled = false;
 			this.groupBox2.Font = new System.Drawing.Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 178);
@@ -221,20 +221,20 @@ namespace SetSubtitle
 			this.label1.Size = new System.Drawing.Size(69, 13);
 			this.label1.TabIndex = 24;
 			this.label1.Text = "Padding(px):";
-			this.s26.Location = new System.Drawing.Point(242, 46);
-			this.s26.Name = "s26";
-			this.s26.Size = new System.Drawing.Size(38, 21);
-			this.s26.TabIndex = 23;
-			this.s26.Value = new decimal(new int[]
+			this.paddingBox.Location = new System.Drawing.Point(242, 46);
+			this.paddingBox.Name = "paddingBox";
+			this.paddingBox.Size = new System.Drawing.Size(38, 21);
+			this.paddingBox.TabIndex = 23;
+			this.paddingBox.Value = new decimal(new int[]
 			{
 				5,
 				0,
 				0,
 				0
 			});
-			this.s24.DropDownStyle = ComboBoxStyle.DropDownList;
-			this.s24.FormattingEnabled = true;
-			this.s24.Items.AddRange(new object[]
+			this.colorBox.DropDownStyle = ComboBoxStyle.DropDownList;
+			this.colorBox.FormattingEnabled = true;
+			this.colorBox.Items.AddRange(new object[]
 			{
 				"White",
 				"Black",
@@ -245,47 +245,47 @@ namespace SetSubtitle
 				"Pink",
 				"Brown"
 			});
-			this.s24.Location = new System.Drawing.Point(468, 46);
-			this.s24.Name = "s24";
-			this.s24.Size = new System.Drawing.Size(85, 21);
-			this.s24.TabIndex = 22;
-			this.s23.DropDownStyle = ComboBoxStyle.DropDownList;
-			this.s23.FormattingEnabled = true;
-			this.s23.Items.AddRange(new object[]
+			this.colorBox.Location = new System.Drawing.Point(468, 46);
+			this.colorBox.Name = "colorBox";
+			this.colorBox.Size = new System.Drawing.Size(85, 21);
+			this.colorBox.TabIndex = 22;
+			this.verticalAlignBox.DropDownStyle = ComboBoxStyle.DropDownList;
+			this.verticalAlignBox.FormattingEnabled = true;
+			this.verticalAlignBox.Items.AddRange(new object[]
 			{
 				"Top",
 				"Center",
 				"Bottom"
 			});
-			this.s23.Location = new System.Drawing.Point(377, 46);
-			this.s23.Name = "s23";
-			this.s23.Size = new System.Drawing.Size(85, 21);
-			this.s23.TabIndex = 21;
-			this.s22.DropDownStyle = ComboBoxStyle.DropDownList;
-			this.s22.FormattingEnabled = true;
-			this.s22.Items.AddRange(new object[]
+			this.verticalAlignBox.Location = new System.Drawing.Point(377, 46);
+			this.verticalAlignBox.Name = "verticalAlignBox";
+			this.verticalAlignBox.Size = new System.Drawing.Size(85, 21);
+			this.verticalAlignBox.TabIndex = 21;
+			this.horizontalAlignBox.DropDownStyle = ComboBoxStyle.DropDownList;
+			this.horizontalAlignBox.FormattingEnabled = true;
+			this.horizontalAlignBox.Items.AddRange(new object[]
 			{
 				"Left",
 				"Center",
 				"Right"
 			});
-			this.s22.Location = new System.Drawing.Point(286, 46);
-			this.s22.Name = "s22";
-			this.s22.Size = new System.Drawing.Size(85, 21);
-			this.s22.TabIndex = 20;
-			this.s25.Location = new System.Drawing.Point(559, 45);
-			this.s25.Name = "s25";
-			this.s25.Size = new System.Drawing.Size(72, 23);
-			this.s25.TabIndex = 18;
-			this.s25.Text = "Font";
-			this.s25.UseVisualStyleBackColor = true;
-			this.s25.Click += this.button4_Click;
-			this.s21.Location = new System.Drawing.Point(173, 21);
-			this.s21.Name = "s21";
-			this.s21.ReadOnly = true;
-			this.s21.Size = new System.Drawing.Size(458, 21);
-			this.s21.TabIndex = 2;
-			this.s21.Text = "Subtitle file location";
+			this.horizontalAlignBox.Location = new System.Drawing.Point(286, 46);
+			this.horizontalAlignBox.Name = "horizontalAlignBox";
+			this.horizontalAlignBox.Size = new System.Drawing.Size(85, 21);
+			this.horizontalAlignBox.TabIndex = 20;
+			this.fontButton.Location = new System.Drawing.Point(559, 45);
+			this.fontButton.Name = "fontButton";
+			this.fontButton.Size = new System.Drawing.Size(72, 23);
+			this.fontButton.TabIndex = 18;
+			this.fontButton.Text = "Font";
+			this.fontButton.UseVisualStyleBackColor = true;
+			this.fontButton.Click += this.fontButton_Click;
+			this.subtitleFileBox.Location = new System.Drawing.Point(173, 21);
+			this.subtitleFileBox.Name = "subtitleFileBox";
+			this.subtitleFileBox.ReadOnly = true;
+			this.subtitleFileBox.Size = new System.Drawing.Size(458, 21);
+			this.subtitleFileBox.TabIndex = 2;
+			this.subtitleFileBox.Text = "Subtitle file location";
 			this.button2.Font = new System.Drawing.Font("Tahoma", 11.25f, FontStyle.Bold, GraphicsUnit.Point, 178);
 			this.button2.Location = new System.Drawing.Point(7, 20);
 			this.button2.Name = "button2";
@@ -294,10 +294,10 @@ namespace SetSubtitle
 			this.button2.Text = "Subtitle";
 			this.button2.UseVisualStyleBackColor = true;
 			this.button2.Click += this.button2_Click;
-			this.groupBox3.Controls.Add(this.lbl2);
-			this.groupBox3.Controls.Add(this.s32);
-			this.groupBox3.Controls.Add(this.s33);
-			this.groupBox3.Controls.Add(this.s31);
+			this.groupBox3.Controls.Add(this.bitrateLabel);
+			this.groupBox3.Controls.Add(this.bitrateBox);
+			this.groupBox3.Controls.Add(this.frameRateBox);
+			this.groupBox3.Controls.Add(this.outputFileBox);
 			this.groupBox3.Controls.Add(this.button3);
 			this.groupBox3.Enabled = false;
 			this.groupBox3.Font = new System.Drawing.Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 178);
@@ -307,36 +307,36 @@ namespace SetSubtitle
 			this.groupBox3.TabIndex = 2;
 			this.groupBox3.TabStop = false;
 			this.groupBox3.Text = "Step3. Output video file (You can change file Format)";
-			this.lbl2.AutoSize = true;
-			this.lbl2.Location = new System.Drawing.Point(173, 49);
-			this.lbl2.Name = "lbl2";
-			this.lbl2.Size = new System.Drawing.Size(43, 13);
-			this.lbl2.TabIndex = 25;
-			this.lbl2.Text = "Bitrate:";
-			this.s32.DecimalPlaces = 2;
-			this.s32.Location = new System.Drawing.Point(222, 47);
-			this.s32.Maximum = new decimal(new int[]
+			this.bitrateLabel.AutoSize = true;
+			this.bitrateLabel.Location = new System.Drawing.Point(173, 49);
+			this.bitrateLabel.Name = "bitrateLabel";
+			this.bitrateLabel.Size = new System.Drawing.Size(43, 13);
+			this.bitrateLabel.TabIndex = 25;
+			this.bitrateLabel.Text = "Bitrate:";
+			this.bitrateBox.DecimalPlaces = 2;
+			this.bitrateBox.Location = new System.Drawing.Point(222, 47);
+			this.bitrateBox.Maximum = new decimal(new int[]
 			{
 				200000,
 				0,
 				0,
 				0
 			});
-			this.s32.Name = "s32";
-			this.s32.Size = new System.Drawing.Size(58, 21);
-			this.s32.TabIndex = 17;
-			this.s32.Value = new decimal(new int[]
+			this.bitrateBox.Name = "bitrateBox";
+			this.bitrateBox.Size = new System.Drawing.Size(58, 21);
+			this.bitrateBox.TabIndex = 17;
+			this.bitrateBox.Value = new decimal(new int[]
 			{
 				80000,
 				0,
 				0,
 				131072
 			});
-			this.s31.Location = new System.Drawing.Point(173, 20);
-			this.s31.Name = "s31";
-			this.s31.Size = new System.Drawing.Size(458, 21);
-			this.s31.TabIndex = 5;
-			this.s31.Text = "Output file location";
+			this.outputFileBox.Location = new System.Drawing.Point(173, 20);
+			this.outputFileBox.Name = "outputFileBox";
+			this.outputFileBox.Size = new System.Drawing.Size(458, 21);
+			this.outputFileBox.TabIndex = 5;
+			this.outputFileBox.Text = "Output file location";
 			this.button3.Font = new System.Drawing.Font("Tahoma", 11.25f, FontStyle.Bold, GraphicsUnit.Point, 178);
 			this.button3.Location = new System.Drawing.Point(8, 20);
 			this.button3.Name = "button3";
@@ -361,7 +361,7 @@ namespace SetSubtitle
 			this.fontDialog1.Font = new System.Drawing.Font("Tahoma", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 178);
 			this.statusStrip1.Items.AddRange(new ToolStripItem[]
 			{
-				this.s34,
+				this.statusLabel,
 				this.progressBar1,
 				this.toolStripStatusLabel1
 			});
@@ -371,10 +371,10 @@ namespace SetSubtitle
 			this.statusStrip1.SizingGrip = false;
 			this.statusStrip1.TabIndex = 3;
 			this.statusStrip1.Text = "statusStrip1";
-			this.s34.AutoSize = false;
-			this.s34.Name = "s34";
-			this.s34.Size = new System.Drawing.Size(185, 17);
-			this.s34.Text = "Status";
+			this.statusLabel.AutoSize = false;
+			this.statusLabel.Name = "statusLabel";
+			this.statusLabel.Size = new System.Drawing.Size(185, 17);
+			this.statusLabel.Text = "Status";
 			this.progressBar1.Name = "progressBar1";
 			this.progressBar1.Size = new System.Drawing.Size(425, 16);
 			this.toolStripStatusLabel1.AutoSize = false;
@@ -397,13 +397,13 @@ namespace SetSubtitle
 			base.Load += this.Form1_Load;
 			this.groupBox1.ResumeLayout(false);
 			this.groupBox1.PerformLayout();
-			this.s33.EndInit();
+			this.frameRateBox.EndInit();
 			this.groupBox2.ResumeLayout(false);
 			this.groupBox2.PerformLayout();
-			this.s26.EndInit();
+			this.paddingBox.EndInit();
 			this.groupBox3.ResumeLayout(false);
 			this.groupBox3.PerformLayout();
-			this.s32.EndInit();
+			this.bitrateBox.EndInit();
 			this.statusStrip1.ResumeLayout(false);
 			this.statusStrip1.PerformLayout();
 			base.ResumeLayout(false);
@@ -493,9 +493,9 @@ namespace SetSubtitle
 			this.button3.Text = "Join";
 			this.groupBox1.Enabled = true;
 			this.groupBox2.Enabled = true;
-			this.s32.Enabled = true;
-			this.lbl2.Enabled = true;
-			this.s31.Enabled = true;
+			this.bitrateBox.Enabled = true;
+			this.bitrateLabel.Enabled = true;
+			this.outputFileBox.Enabled = true;
 			try
 			{
 				// Removes the whole work directory. A failure to delete is ignored.
@@ -525,7 +525,7 @@ namespace SetSubtitle
 			this.process1.StartInfo.Arguments = string.Concat(new string[]
 			{
 				"-i \"",
-				this.s11.Text,
+				this.videoFileBox.Text,
 				"\" -sameq -f image2 \"",
 				this.dir,
 				"/img%1d.jpg\""
@@ -533,7 +533,7 @@ namespace SetSubtitle
 			this.process1.StartInfo.FileName = Application.StartupPath + "\\subdata\\ffmpeg.exe";
 			this.Invoke(new MethodInvoker(delegate
 			{
-				this.s34.Text = "1/4: Extracting frames";
+				this.statusLabel.Text = "1/4: Extracting frames";
 			}));
 			this.process1.Start();
 			// stderr is read to the end before WaitForExit so the redirected pipe keeps draining
@@ -569,14 +569,14 @@ namespace SetSubtitle
 			this.process1.StartInfo.Arguments = string.Concat(new string[]
 			{
 				"-i \"",
-				this.s11.Text,
+				this.videoFileBox.Text,
 				"\" \"",
 				this.dir,
 				"/sound.mp3\""
 			});
 			this.Invoke(new MethodInvoker(delegate
 			{
-				this.s34.Text = "2/4: Extracting sound";
+				this.statusLabel.Text = "2/4: Extracting sound";
 			}));
 			this.process1.Start();
 			while (!this.process1.StandardError.EndOfStream)
@@ -616,7 +616,7 @@ namespace SetSubtitle
 				// Frame n (numbered from 1) is stamped at (n-1)*1000/fps milliseconds. Example:
 				// frame 51 at 25 fps gives 2000 ms, or 00:00:02.000.
 				decimal time = (num - 1L) * 1000L;
-				time /= this.s33.Value;
+				time /= this.frameRateBox.Value;
 				t2.mi = (short)(time % 1000m);
 				time /= 1000m;
 				t2.ss = (short)(time % 60m);
@@ -767,10 +767,10 @@ namespace SetSubtitle
 					StringFormat f = new StringFormat();
 					// The casts depend on the list order Left/Center/Right and Top/Center/Bottom
 					// matching StringAlignment Near/Center/Far (0, 1, 2).
-					f.Alignment = (System.Drawing.StringAlignment)this.s22.SelectedIndex;
-					f.LineAlignment = (System.Drawing.StringAlignment)this.s23.SelectedIndex;
+					f.Alignment = (System.Drawing.StringAlignment)this.horizontalAlignBox.SelectedIndex;
+					f.LineAlignment = (System.Drawing.StringAlignment)this.verticalAlignBox.SelectedIndex;
 					Brush b = Brushes.White;
-					int selectedIndex = this.s24.SelectedIndex;
+					int selectedIndex = this.colorBox.SelectedIndex;
 					int num2 = selectedIndex;
 					// Cases must follow the item order of the colour list.
 					switch (num2)
@@ -800,10 +800,10 @@ namespace SetSubtitle
 						b = Brushes.Brown;
 						break;
 					}
-					float pad = (float)this.s26.Value;
+					float pad = (float)this.paddingBox.Value;
 					// Text is laid out inside the frame less the padding on every side. Example:
 					// 1280x720 with pad 5 gives a 1270x710 box at (5, 5).
-					gr.DrawString(sub, this.s25.Font, b, new System.Drawing.RectangleF(pad, pad, this.w1 - 2f * pad, this.h1 - 2f * pad), f);
+					gr.DrawString(sub, this.fontButton.Font, b, new System.Drawing.RectangleF(pad, pad, this.w1 - 2f * pad, this.h1 - 2f * pad), f);
 					File.Delete(s);
 					map2.Save(s, ImageFormat.Jpeg);
 					gr.Dispose();
@@ -816,7 +816,7 @@ namespace SetSubtitle
 				{
 					int percent = (int)(num - 1L) * 100;
 					// The frame rate is cast to int here, so 29.97 divides as 29.
-					percent /= (int)this.s33.Value;
+					percent /= (int)this.frameRateBox.Value;
 					percent /= Math.Max((int)((double)this.dur + 0.1), 1);
 					bool flag19 = percent > 100;
 					if (flag19)
@@ -840,15 +840,15 @@ namespace SetSubtitle
 			this.process1.StartInfo.Arguments = string.Concat(new string[]
 			{
 				"-f image2 -b ",
-				this.s32.Value.ToString(),
+				this.bitrateBox.Value.ToString(),
 				" -r ",
-				this.s33.Value.ToString(),
+				this.frameRateBox.Value.ToString(),
 				" -i \"",
 				this.dir,
 				"/img%1d.jpg\"  -i \"",
 				this.dir,
 				"/sound.mp3\" -y -sameq \"",
-				this.s31.Text.Replace("\"", ""),
+				this.outputFileBox.Text.Replace("\"", ""),
 				"\""
 			});
 			this.process1.StartInfo.FileName = Application.StartupPath + "\\subdata\\ffmpeg.exe";
@@ -883,9 +883,9 @@ namespace SetSubtitle
 			if (flag)
 			{
 				this.groupBox2.Enabled = false;
-				this.s31.Text = "Output file location";
-				this.s11.Text = this.openFileDialog1.FileName;
-				this.process1.StartInfo.Arguments = "-i \"" + this.s11.Text + "\"";
+				this.outputFileBox.Text = "Output file location";
+				this.videoFileBox.Text = this.openFileDialog1.FileName;
+				this.process1.StartInfo.Arguments = "-i \"" + this.videoFileBox.Text + "\"";
 				this.process1.StartInfo.FileName = Application.StartupPath + "\\subdata\\ffmpeg.exe";
 				this.process1.Start();
 				// Only a probe is run here, with no output named. The encoder prints stream
@@ -911,10 +911,10 @@ namespace SetSubtitle
 					str = str.Replace(char.ConvertFromUtf32(13), "");
 					str = str.Replace(char.ConvertFromUtf32(10), "");
 					str = str.Replace(" Stream #0:", char.ConvertFromUtf32(13) + char.ConvertFromUtf32(10) + " ");
-					this.s12.Text = str;
-					string s = this.s11.Text;
+					this.videoInfoBox.Text = str;
+					string s = this.videoFileBox.Text;
 					// Example: "clip.avi" becomes "clip2.avi".
-					this.s31.Text = s.Substring(0, s.LastIndexOf(".")) + "2" + s.Substring(s.LastIndexOf("."));
+					this.outputFileBox.Text = s.Substring(0, s.LastIndexOf(".")) + "2" + s.Substring(s.LastIndexOf("."));
 					int p3 = str.IndexOf(": Video:");
 					p = str.Substring(0, p3);
 					p = p.Substring(p.IndexOf("bitrate: ") + 9);
@@ -923,14 +923,14 @@ namespace SetSubtitle
 					bool flag3 = p != "N/A";
 					if (flag3)
 					{
-						this.s32.Value = decimal.Parse(p);
+						this.bitrateBox.Value = decimal.Parse(p);
 					}
 					str = str.Substring(p3);
 					int p4 = str.IndexOf("tbr,");
 					str = str.Substring(0, p4);
 					p3 = str.LastIndexOf(",") + 2;
 					// Takes the number just before "tbr," as the frame rate.
-					this.s33.Value = decimal.Parse(str.Substring(p3));
+					this.frameRateBox.Value = decimal.Parse(str.Substring(p3));
 					p3 = str.IndexOf(",") + 3;
 					// Notes in brackets are dropped, as their commas would shift the fields. Example:
 					// "yuv420p(tv, progressive), 1280x720" gives "yuv420p, 1280x720".
@@ -946,7 +946,7 @@ namespace SetSubtitle
 				}
 				else
 				{
-					this.s12.Text = "not Supported!";
+					this.videoInfoBox.Text = "not Supported!";
 				}
 			}
 		}
@@ -962,28 +962,28 @@ namespace SetSubtitle
 			{
 				this.groupBox1.Enabled = false;
 				this.groupBox2.Enabled = false;
-				this.s32.Enabled = false;
-				this.lbl2.Enabled = false;
-				this.s31.Enabled = false;
+				this.bitrateBox.Enabled = false;
+				this.bitrateLabel.Enabled = false;
+				this.outputFileBox.Enabled = false;
 			}));
 			this.extract();
 			this.Invoke(new MethodInvoker(delegate
 			{
 				this.progressBar1.Value = 0;
-				this.s34.Text = "3/4: Joining subtitle";
+				this.statusLabel.Text = "3/4: Joining subtitle";
 			}));
 			this.change();
 			this.Invoke(new MethodInvoker(delegate
 			{
 				this.progressBar1.Value = 0;
-				this.s34.Text = "4/4: Putting together";
+				this.statusLabel.Text = "4/4: Putting together";
 			}));
 			this.putting();
 			this.Invoke(new MethodInvoker(delegate
 			{
 				// The encoder ends with a code other than 0 when no output was written, as for a video
 				// with no sound.
-				this.s34.Text = this.process1.ExitCode == 0 ? "Completed" : "Failed";
+				this.statusLabel.Text = this.process1.ExitCode == 0 ? "Completed" : "Failed";
 				this.endjob();
 			}));
 		}
@@ -1004,7 +1004,7 @@ namespace SetSubtitle
 				catch (InvalidOperationException)
 				{
 				}
-				this.s34.Text = "Canceled";
+				this.statusLabel.Text = "Canceled";
 				this.endjob();
 			}
 			else
@@ -1022,13 +1022,13 @@ namespace SetSubtitle
 			if (flag)
 			{
 				this.groupBox3.Enabled = false;
-				this.s21.Text = this.openFileDialog1.FileName;
-				this.subLoad(this.s21.Text);
+				this.subtitleFileBox.Text = this.openFileDialog1.FileName;
+				this.subLoad(this.subtitleFileBox.Text);
 				// Output settings open only when at least one entry was parsed.
 				bool flag2 = this.subs.Count == 0;
 				if (flag2)
 				{
-					this.s21.Text = "Can't detect any subtitle.";
+					this.subtitleFileBox.Text = "Can't detect any subtitle.";
 				}
 				else
 				{
@@ -1037,12 +1037,12 @@ namespace SetSubtitle
 			}
 		}
 
-		private void button4_Click(object sender, EventArgs e)
+		private void fontButton_Click(object sender, EventArgs e)
 		{
 			bool flag = this.fontDialog1.ShowDialog() == DialogResult.OK;
 			if (flag)
 			{
-				this.s25.Font = this.fontDialog1.Font;
+				this.fontButton.Font = this.fontDialog1.Font;
 			}
 		}
 
@@ -1050,10 +1050,10 @@ namespace SetSubtitle
 		{
 			// Defaults are Center, Bottom and White. The Font button's Font holds the font used to
 			// draw.
-			this.s22.SelectedIndex = 1;
-			this.s23.SelectedIndex = 2;
-			this.s24.SelectedIndex = 0;
-			this.s25.Font = this.fontDialog1.Font;
+			this.horizontalAlignBox.SelectedIndex = 1;
+			this.verticalAlignBox.SelectedIndex = 2;
+			this.colorBox.SelectedIndex = 0;
+			this.fontButton.Font = this.fontDialog1.Font;
 		}
 
 		private void toolStripStatusLabel1_Click(object sender, EventArgs e)

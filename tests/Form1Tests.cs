@@ -31,9 +31,9 @@ namespace SubtitleJoiner.Tests
 			{
 				Assert.Equal("Subtitle Joiner", form.Text);
 				Assert.NotNull(form.Icon);
-				Assert.Equal("Center", Field<ComboBox>(form, "s22").Text);
-				Assert.Equal("Bottom", Field<ComboBox>(form, "s23").Text);
-				Assert.Equal("White", Field<ComboBox>(form, "s24").Text);
+				Assert.Equal("Center", Field<ComboBox>(form, "horizontalAlignBox").Text);
+				Assert.Equal("Bottom", Field<ComboBox>(form, "verticalAlignBox").Text);
+				Assert.Equal("White", Field<ComboBox>(form, "colorBox").Text);
 			}
 		}
 

@@ -75,7 +75,7 @@ namespace SubtitleJoiner.Tests
 			{
 				Application.DoEvents();
 			}
-			return Field<ToolStripStatusLabel>(form, "s34").Text;
+			return Field<ToolStripStatusLabel>(form, "statusLabel").Text;
 		}
 
 		// Answers the file dialog that the button opens with the given file: its Open button is
@@ -160,22 +160,22 @@ namespace SubtitleJoiner.Tests
 				Assert.InRange(Field<float>(form, "dur"), 3f, 3.1f);
 				string bitrate = Ffmpeg("-i \"" + clip + "\"");
 				bitrate = bitrate.Substring(bitrate.IndexOf("bitrate: ") + 9);
-				Assert.Equal(decimal.Parse(bitrate.Substring(0, bitrate.IndexOf(" "))), Field<NumericUpDown>(form, "s32").Value);
-				Assert.Equal(25m, Field<NumericUpDown>(form, "s33").Value);
+				Assert.Equal(decimal.Parse(bitrate.Substring(0, bitrate.IndexOf(" "))), Field<NumericUpDown>(form, "bitrateBox").Value);
+				Assert.Equal(25m, Field<NumericUpDown>(form, "frameRateBox").Value);
 				Assert.Equal(new[] { 320f, 240f }, new[] { Field<float>(form, "w1"), Field<float>(form, "h1") });
-				Assert.Equal(Path.Combine(this.work, "clip2.avi"), Field<TextBox>(form, "s31").Text);
+				Assert.Equal(Path.Combine(this.work, "clip2.avi"), Field<TextBox>(form, "outputFileBox").Text);
 				Assert.True(Field<GroupBox>(form, "groupBox2").Enabled);
 
 				// Duration and bitrate "N/A", and "(tv, progressive)" before the size.
-				decimal bitrateSet = Field<NumericUpDown>(form, "s32").Value;
+				decimal bitrateSet = Field<NumericUpDown>(form, "bitrateBox").Value;
 				Pick(form, "button1", this.LiveClip());
 				Assert.Equal(0f, Field<float>(form, "dur"));
-				Assert.Equal(bitrateSet, Field<NumericUpDown>(form, "s32").Value);
+				Assert.Equal(bitrateSet, Field<NumericUpDown>(form, "bitrateBox").Value);
 				Assert.Equal(new[] { 320f, 240f }, new[] { Field<float>(form, "w1"), Field<float>(form, "h1") });
 				Assert.True(Field<GroupBox>(form, "groupBox2").Enabled);
 
 				Pick(form, "button1", text);
-				Assert.Equal("not Supported!", Field<TextBox>(form, "s12").Text);
+				Assert.Equal("not Supported!", Field<TextBox>(form, "videoInfoBox").Text);
 				Assert.False(Field<GroupBox>(form, "groupBox2").Enabled);
 			}
 		}
@@ -187,7 +187,7 @@ namespace SubtitleJoiner.Tests
 			using (Form1 form = Ready(this.Clip("black.mp4", "color", 3)))
 			{
 				bool offThread = false;
-				Field<ToolStripStatusLabel>(form, "s34").TextChanged += delegate
+				Field<ToolStripStatusLabel>(form, "statusLabel").TextChanged += delegate
 				{
 					offThread |= form.InvokeRequired;
 				};
@@ -231,7 +231,7 @@ namespace SubtitleJoiner.Tests
 				}
 				join.PerformClick();
 				Assert.True(Field<Thread>(form, "t1").Join(10000));
-				Assert.Equal("Canceled", Field<ToolStripStatusLabel>(form, "s34").Text);
+				Assert.Equal("Canceled", Field<ToolStripStatusLabel>(form, "statusLabel").Text);
 				Assert.Equal("Join", join.Text);
 				Assert.False(Directory.Exists(Field<string>(form, "dir")));
 			}
