@@ -84,16 +84,16 @@ namespace SetSubtitle
 
 		private string dir;
 
-		private float w1;
+		private float videoWidth;
 
-		private float h1;
+		private float videoHeight;
 
 		/// <summary>
 		/// Input duration in seconds. It is the divisor of every progress percent.
 		/// </summary>
-		private float dur;
+		private float duration;
 
-		private Thread t1;
+		private Thread worker;
 
 		public Form1()
 		{
@@ -417,70 +417,70 @@ namespace SetSubtitle
 				// Encoding.Default is the system ANSI code page. Any exception ends loading and
 				// keeps the entries added so far.
 				this.subs.Clear();
-				StreamReader s = new StreamReader(path, System.Text.Encoding.Default);
-				string a = "";
-				while (!s.EndOfStream)
+				StreamReader reader = new StreamReader(path, System.Text.Encoding.Default);
+				string line = "";
+				while (!reader.EndOfStream)
 				{
 					// Lines are skipped until a timing line. An entry's index line is never
 					// parsed.
-					bool flag = a.IndexOf("-->") < 0;
+					bool flag = line.IndexOf("-->") < 0;
 					if (flag)
 					{
-						a = s.ReadLine();
+						line = reader.ReadLine();
 					}
 					else
 					{
-						sub s2 = default(sub);
+						sub entry = default(sub);
 						try
 						{
 							// Expects "hh:mm:ss,mmm --> hh:mm:ss,mmm". Example: "00:01:02,500"
 							// gives 0, 1, 2, 500. Fields that fail to parse stay 0.
-							s2.a.hh = short.Parse(a.Substring(0, a.IndexOf(":")));
-							a = a.Substring(a.IndexOf(":") + 1);
-							s2.a.mm = short.Parse(a.Substring(0, a.IndexOf(":")));
-							a = a.Substring(a.IndexOf(":") + 1);
-							s2.a.ss = short.Parse(a.Substring(0, 2));
-							a = a.Substring(3);
-							s2.a.mi = short.Parse(a.Substring(0, 3));
-							a = a.Substring(a.IndexOf("-->") + 3);
-							s2.b.hh = short.Parse(a.Substring(0, a.IndexOf(":")));
-							a = a.Substring(a.IndexOf(":") + 1);
-							s2.b.mm = short.Parse(a.Substring(0, a.IndexOf(":")));
-							a = a.Substring(a.IndexOf(":") + 1);
-							s2.b.ss = short.Parse(a.Substring(0, 2));
-							s2.b.mi = short.Parse(a.Substring(3, 3));
+							entry.start.hh = short.Parse(line.Substring(0, line.IndexOf(":")));
+							line = line.Substring(line.IndexOf(":") + 1);
+							entry.start.mm = short.Parse(line.Substring(0, line.IndexOf(":")));
+							line = line.Substring(line.IndexOf(":") + 1);
+							entry.start.ss = short.Parse(line.Substring(0, 2));
+							line = line.Substring(3);
+							entry.start.mi = short.Parse(line.Substring(0, 3));
+							line = line.Substring(line.IndexOf("-->") + 3);
+							entry.end.hh = short.Parse(line.Substring(0, line.IndexOf(":")));
+							line = line.Substring(line.IndexOf(":") + 1);
+							entry.end.mm = short.Parse(line.Substring(0, line.IndexOf(":")));
+							line = line.Substring(line.IndexOf(":") + 1);
+							entry.end.ss = short.Parse(line.Substring(0, 2));
+							entry.end.mi = short.Parse(line.Substring(3, 3));
 						}
 						catch
 						{
 						}
-						bool endOfStream = s.EndOfStream;
+						bool endOfStream = reader.EndOfStream;
 						if (endOfStream)
 						{
-							a = "";
+							line = "";
 						}
 						else
 						{
-							a = s.ReadLine();
+							line = reader.ReadLine();
 						}
-						s2.str = "";
+						entry.text = "";
 						// Text runs until a blank line, the next timing line or end of file.
-						while (!(a == "" | a == " " | a.IndexOf("-->") >= 0))
+						while (!(line == "" | line == " " | line.IndexOf("-->") >= 0))
 						{
-							bool flag2 = s2.str != "";
+							bool flag2 = entry.text != "";
 							if (flag2)
 							{
-								s2.str = s2.str + char.ConvertFromUtf32(10) + char.ConvertFromUtf32(13) + a;
+								entry.text = entry.text + char.ConvertFromUtf32(10) + char.ConvertFromUtf32(13) + line;
 							}
 							else
 							{
-								s2.str = a;
+								entry.text = line;
 							}
-							a = s.EndOfStream ? "" : s.ReadLine();
+							line = reader.EndOfStream ? "" : reader.ReadLine();
 						}
-						this.subs.Add(s2);
+						this.subs.Add(entry);
 					}
 				}
-				s.Close();
+				reader.Close();
 			}
 			catch
 			{
@@ -540,24 +540,24 @@ namespace SetSubtitle
 			// while the process runs.
 			while (!this.process1.StandardError.EndOfStream)
 			{
-				string st = this.process1.StandardError.ReadLine();
-				int tim = st.IndexOf("time=");
-				bool flag2 = tim > 0;
+				string line = this.process1.StandardError.ReadLine();
+				int timeIndex = line.IndexOf("time=");
+				bool flag2 = timeIndex > 0;
 				if (flag2)
 				{
-					// Turns "time=00:01:02.50 " into 3722.5 s, then into a percent of dur.
-					st = st.Substring(tim + 5);
-					st = st.Substring(0, st.IndexOf(" "));
-					float lastSecond = float.Parse(st.Substring(st.LastIndexOf(":") + 1));
-					st = st.Substring(0, st.LastIndexOf(":"));
-					lastSecond = float.Parse(st.Substring(st.LastIndexOf(":") + 1)) * 60f + lastSecond;
-					st = st.Substring(0, st.LastIndexOf(":"));
-					lastSecond = float.Parse(st) * 3600f + lastSecond;
-					lastSecond = lastSecond / this.dur * 100f;
+					// Turns "time=00:01:02.50 " into 3722.5 s, then into a percent of duration.
+					line = line.Substring(timeIndex + 5);
+					line = line.Substring(0, line.IndexOf(" "));
+					float seconds = float.Parse(line.Substring(line.LastIndexOf(":") + 1));
+					line = line.Substring(0, line.LastIndexOf(":"));
+					seconds = float.Parse(line.Substring(line.LastIndexOf(":") + 1)) * 60f + seconds;
+					line = line.Substring(0, line.LastIndexOf(":"));
+					seconds = float.Parse(line) * 3600f + seconds;
+					seconds = seconds / this.duration * 100f;
 					this.Invoke(new MethodInvoker(delegate
 					{
 						// A time past the probed duration, or a duration of 0, shows as 100.
-						this.progressBar1.Value = lastSecond < 100f ? (int)lastSecond : 100;
+						this.progressBar1.Value = seconds < 100f ? (int)seconds : 100;
 					}));
 				}
 			}
@@ -581,243 +581,243 @@ namespace SetSubtitle
 			this.process1.Start();
 			while (!this.process1.StandardError.EndOfStream)
 			{
-				string st2 = this.process1.StandardError.ReadLine();
-				int tim2 = st2.IndexOf("time=");
-				bool flag3 = tim2 > 0;
+				string line = this.process1.StandardError.ReadLine();
+				int timeIndex = line.IndexOf("time=");
+				bool flag3 = timeIndex > 0;
 				if (flag3)
 				{
-					st2 = st2.Substring(tim2 + 5);
-					st2 = st2.Substring(0, st2.IndexOf(" "));
-					float lastSecond2 = float.Parse(st2.Substring(st2.LastIndexOf(":") + 1));
-					st2 = st2.Substring(0, st2.LastIndexOf(":"));
-					lastSecond2 = float.Parse(st2.Substring(st2.LastIndexOf(":") + 1)) * 60f + lastSecond2;
-					st2 = st2.Substring(0, st2.LastIndexOf(":"));
-					lastSecond2 = float.Parse(st2) * 3600f + lastSecond2;
-					lastSecond2 = lastSecond2 / this.dur * 100f;
+					line = line.Substring(timeIndex + 5);
+					line = line.Substring(0, line.IndexOf(" "));
+					float seconds = float.Parse(line.Substring(line.LastIndexOf(":") + 1));
+					line = line.Substring(0, line.LastIndexOf(":"));
+					seconds = float.Parse(line.Substring(line.LastIndexOf(":") + 1)) * 60f + seconds;
+					line = line.Substring(0, line.LastIndexOf(":"));
+					seconds = float.Parse(line) * 3600f + seconds;
+					seconds = seconds / this.duration * 100f;
 					this.Invoke(new MethodInvoker(delegate
 					{
-						this.progressBar1.Value = lastSecond2 < 100f ? (int)lastSecond2 : 100;
+						this.progressBar1.Value = seconds < 100f ? (int)seconds : 100;
 					}));
 				}
 			}
 			this.process1.WaitForExit();
 		}
 
-		private void change()
+		private void drawSubtitles()
 		{
-			long num = 1L;
-			string s = this.dir + "/img" + num.ToString() + ".jpg";
-			SetSubtitle.Form1.myTime t2 = default(SetSubtitle.Form1.myTime);
+			long frame = 1L;
+			string file = this.dir + "/img" + frame.ToString() + ".jpg";
+			SetSubtitle.Form1.myTime frameTime = default(SetSubtitle.Form1.myTime);
 			// Relies on frames numbered img1.jpg, img2.jpg, … with no gaps. The loop stops at the
 			// first missing number.
-			while (File.Exists(s))
+			while (File.Exists(file))
 			{
-				string sub = "";
+				string text = "";
 				// Frame n (numbered from 1) is stamped at (n-1)*1000/fps milliseconds. Example:
 				// frame 51 at 25 fps gives 2000 ms, or 00:00:02.000.
-				decimal time = (num - 1L) * 1000L;
+				decimal time = (frame - 1L) * 1000L;
 				time /= this.frameRateBox.Value;
-				t2.mi = (short)(time % 1000m);
+				frameTime.mi = (short)(time % 1000m);
 				time /= 1000m;
-				t2.ss = (short)(time % 60m);
+				frameTime.ss = (short)(time % 60m);
 				time /= 60m;
-				t2.mm = (short)(time % 60m);
+				frameTime.mm = (short)(time % 60m);
 				time /= 60m;
-				t2.hh = (short)time;
-				t2.check();
+				frameTime.hh = (short)time;
+				frameTime.normalize();
 				foreach (object obj in this.subs)
 				{
-					SetSubtitle.Form1.sub ss = (SetSubtitle.Form1.sub)obj;
-					bool good = true;
+					SetSubtitle.Form1.sub entry = (SetSubtitle.Form1.sub)obj;
+					bool inRange = true;
 					// Checks start <= frame time by comparing hh, mm, ss, then mi. Both bounds are
 					// inclusive.
-					bool flag = ss.a.hh > t2.hh;
+					bool flag = entry.start.hh > frameTime.hh;
 					if (flag)
 					{
-						good = false;
+						inRange = false;
 					}
 					else
 					{
-						bool flag2 = ss.a.hh == t2.hh;
+						bool flag2 = entry.start.hh == frameTime.hh;
 						if (flag2)
 						{
-							bool flag3 = ss.a.mm > t2.mm;
+							bool flag3 = entry.start.mm > frameTime.mm;
 							if (flag3)
 							{
-								good = false;
+								inRange = false;
 							}
 							else
 							{
-								bool flag4 = ss.a.mm == t2.mm;
+								bool flag4 = entry.start.mm == frameTime.mm;
 								if (flag4)
 								{
-									bool flag5 = ss.a.ss > t2.ss;
+									bool flag5 = entry.start.ss > frameTime.ss;
 									if (flag5)
 									{
-										good = false;
+										inRange = false;
 									}
 									else
 									{
-										bool flag6 = ss.a.ss == t2.ss;
+										bool flag6 = entry.start.ss == frameTime.ss;
 										if (flag6)
 										{
-											bool flag7 = ss.a.mi > t2.mi;
+											bool flag7 = entry.start.mi > frameTime.mi;
 											if (flag7)
 											{
-												good = false;
+												inRange = false;
 											}
 											else
 											{
-												good = true;
+												inRange = true;
 											}
 										}
 										else
 										{
-											good = true;
+											inRange = true;
 										}
 									}
 								}
 								else
 								{
-									good = true;
+									inRange = true;
 								}
 							}
 						}
 						else
 						{
-							good = true;
+							inRange = true;
 						}
 					}
-					bool flag8 = good;
+					bool flag8 = inRange;
 					if (flag8)
 					{
-						bool flag9 = ss.b.hh < t2.hh;
+						bool flag9 = entry.end.hh < frameTime.hh;
 						if (flag9)
 						{
-							good = false;
+							inRange = false;
 						}
 						else
 						{
-							bool flag10 = ss.b.hh == t2.hh;
+							bool flag10 = entry.end.hh == frameTime.hh;
 							if (flag10)
 							{
-								bool flag11 = ss.b.mm < t2.mm;
+								bool flag11 = entry.end.mm < frameTime.mm;
 								if (flag11)
 								{
-									good = false;
+									inRange = false;
 								}
 								else
 								{
-									bool flag12 = ss.b.mm == t2.mm;
+									bool flag12 = entry.end.mm == frameTime.mm;
 									if (flag12)
 									{
-										bool flag13 = ss.b.ss < t2.ss;
+										bool flag13 = entry.end.ss < frameTime.ss;
 										if (flag13)
 										{
-											good = false;
+											inRange = false;
 										}
 										else
 										{
-											bool flag14 = ss.b.ss == t2.ss;
+											bool flag14 = entry.end.ss == frameTime.ss;
 											if (flag14)
 											{
-												bool flag15 = ss.b.mi < t2.mi;
+												bool flag15 = entry.end.mi < frameTime.mi;
 												if (flag15)
 												{
-													good = false;
+													inRange = false;
 												}
 												else
 												{
-													good = true;
+													inRange = true;
 												}
 											}
 											else
 											{
-												good = true;
+												inRange = true;
 											}
 										}
 									}
 									else
 									{
-										good = true;
+										inRange = true;
 									}
 								}
 							}
 							else
 							{
-								good = true;
+								inRange = true;
 							}
 						}
-						bool flag16 = good;
+						bool flag16 = inRange;
 						if (flag16)
 						{
 							// Overlapping entries are appended with no separator, in file order.
-							sub += ss.str;
+							text += entry.text;
 						}
 					}
 				}
-				bool flag17 = sub.Length > 0;
+				bool flag17 = text.Length > 0;
 				if (flag17)
 				{
 					// The frame is read from a copy because a Bitmap keeps its source file locked.
 					// That lets the original be deleted and rewritten in the same name.
-					File.Copy(s, s + "1", true);
-					Bitmap map2 = new Bitmap(s + "1");
-					System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage(map2);
-					StringFormat f = new StringFormat();
+					File.Copy(file, file + "1", true);
+					Bitmap bitmap = new Bitmap(file + "1");
+					System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage(bitmap);
+					StringFormat format = new StringFormat();
 					// The casts depend on the list order Left/Center/Right and Top/Center/Bottom
 					// matching StringAlignment Near/Center/Far (0, 1, 2).
-					f.Alignment = (System.Drawing.StringAlignment)this.horizontalAlignBox.SelectedIndex;
-					f.LineAlignment = (System.Drawing.StringAlignment)this.verticalAlignBox.SelectedIndex;
-					Brush b = Brushes.White;
+					format.Alignment = (System.Drawing.StringAlignment)this.horizontalAlignBox.SelectedIndex;
+					format.LineAlignment = (System.Drawing.StringAlignment)this.verticalAlignBox.SelectedIndex;
+					Brush brush = Brushes.White;
 					int selectedIndex = this.colorBox.SelectedIndex;
 					int num2 = selectedIndex;
 					// Cases must follow the item order of the colour list.
 					switch (num2)
 					{
 					case 0:
-						b = Brushes.White;
+						brush = Brushes.White;
 						break;
 					case 1:
-						b = Brushes.Black;
+						brush = Brushes.Black;
 						break;
 					case 2:
-						b = Brushes.Blue;
+						brush = Brushes.Blue;
 						break;
 					case 3:
-						b = Brushes.Green;
+						brush = Brushes.Green;
 						break;
 					case 4:
-						b = Brushes.Yellow;
+						brush = Brushes.Yellow;
 						break;
 					case 5:
-						b = Brushes.Red;
+						brush = Brushes.Red;
 						break;
 					case 6:
-						b = Brushes.Pink;
+						brush = Brushes.Pink;
 						break;
 					case 7:
-						b = Brushes.Brown;
+						brush = Brushes.Brown;
 						break;
 					}
 					float pad = (float)this.paddingBox.Value;
 					// Text is laid out inside the frame less the padding on every side. Example:
 					// 1280x720 with pad 5 gives a 1270x710 box at (5, 5).
-					gr.DrawString(sub, this.fontButton.Font, b, new System.Drawing.RectangleF(pad, pad, this.w1 - 2f * pad, this.h1 - 2f * pad), f);
-					File.Delete(s);
-					map2.Save(s, ImageFormat.Jpeg);
+					gr.DrawString(text, this.fontButton.Font, brush, new System.Drawing.RectangleF(pad, pad, this.videoWidth - 2f * pad, this.videoHeight - 2f * pad), format);
+					File.Delete(file);
+					bitmap.Save(file, ImageFormat.Jpeg);
 					gr.Dispose();
-					f.Dispose();
-					map2.Dispose();
-					map2 = null;
+					format.Dispose();
+					bitmap.Dispose();
+					bitmap = null;
 				}
-				bool flag18 = num % 10L == 0L;
+				bool flag18 = frame % 10L == 0L;
 				if (flag18)
 				{
-					int percent = (int)(num - 1L) * 100;
+					int percent = (int)(frame - 1L) * 100;
 					// The frame rate is cast to int here, so 29.97 divides as 29.
 					percent /= (int)this.frameRateBox.Value;
-					percent /= Math.Max((int)((double)this.dur + 0.1), 1);
+					percent /= Math.Max((int)((double)this.duration + 0.1), 1);
 					bool flag19 = percent > 100;
 					if (flag19)
 					{
@@ -828,12 +828,12 @@ namespace SetSubtitle
 						this.progressBar1.Value = percent;
 					}));
 				}
-				num += 1L;
-				s = this.dir + "/img" + num.ToString() + ".jpg";
+				frame += 1L;
+				file = this.dir + "/img" + frame.ToString() + ".jpg";
 			}
 		}
 
-		private void putting()
+		private void putTogether()
 		{
 			// "-r" reuses the detected frame rate so output timing matches the extracted frames.
 			// Quotes are stripped from the output path to keep the argument quoting intact.
@@ -855,22 +855,22 @@ namespace SetSubtitle
 			this.process1.Start();
 			while (!this.process1.StandardError.EndOfStream)
 			{
-				string st = this.process1.StandardError.ReadLine();
-				int tim = st.IndexOf("time=");
-				bool flag = tim > 0;
+				string line = this.process1.StandardError.ReadLine();
+				int timeIndex = line.IndexOf("time=");
+				bool flag = timeIndex > 0;
 				if (flag)
 				{
-					st = st.Substring(tim + 5);
-					st = st.Substring(0, st.IndexOf(" "));
-					float lastSecond = float.Parse(st.Substring(st.LastIndexOf(":") + 1));
-					st = st.Substring(0, st.LastIndexOf(":"));
-					lastSecond = float.Parse(st.Substring(st.LastIndexOf(":") + 1)) * 60f + lastSecond;
-					st = st.Substring(0, st.LastIndexOf(":"));
-					lastSecond = float.Parse(st) * 3600f + lastSecond;
-					lastSecond = lastSecond / this.dur * 100f;
+					line = line.Substring(timeIndex + 5);
+					line = line.Substring(0, line.IndexOf(" "));
+					float seconds = float.Parse(line.Substring(line.LastIndexOf(":") + 1));
+					line = line.Substring(0, line.LastIndexOf(":"));
+					seconds = float.Parse(line.Substring(line.LastIndexOf(":") + 1)) * 60f + seconds;
+					line = line.Substring(0, line.LastIndexOf(":"));
+					seconds = float.Parse(line) * 3600f + seconds;
+					seconds = seconds / this.duration * 100f;
 					this.Invoke(new MethodInvoker(delegate
 					{
-						this.progressBar1.Value = lastSecond < 100f ? (int)lastSecond : 100;
+						this.progressBar1.Value = seconds < 100f ? (int)seconds : 100;
 					}));
 				}
 			}
@@ -891,57 +891,57 @@ namespace SetSubtitle
 				// Only a probe is run here, with no output named. The encoder prints stream
 				// details to stderr and adds the "At least one output file" note that is removed
 				// below.
-				string str = this.process1.StandardError.ReadToEnd();
-				str = str.Substring(str.IndexOf("mingw") + 15);
-				str = str.Replace("At least one output file must be specified", "");
-				bool flag2 = str.IndexOf(": Video:") >= 0;
+				string info = this.process1.StandardError.ReadToEnd();
+				info = info.Substring(info.IndexOf("mingw") + 15);
+				info = info.Replace("At least one output file must be specified", "");
+				bool flag2 = info.IndexOf(": Video:") >= 0;
 				if (flag2)
 				{
-					str = str.Substring(str.IndexOf("Duration:"));
+					info = info.Substring(info.IndexOf("Duration:"));
 					// Example: "Duration: 00:01:30.50," gives 90.5 seconds.
-					string p = str.Substring(10);
-					p = p.Substring(0, p.IndexOf(","));
+					string part = info.Substring(10);
+					part = part.Substring(0, part.IndexOf(","));
 					// "Duration: N/A," (no length known, as in a live recording) counts as 0 seconds.
-					p = p.Replace("N/A", "00:00:00");
-					this.dur = float.Parse(p.Substring(p.LastIndexOf(":") + 1));
-					p = p.Substring(0, p.LastIndexOf(":"));
-					this.dur = float.Parse(p.Substring(p.LastIndexOf(":") + 1)) * 60f + this.dur;
-					p = p.Substring(0, p.LastIndexOf(":"));
-					this.dur = float.Parse(p) * 3600f + this.dur;
-					str = str.Replace(char.ConvertFromUtf32(13), "");
-					str = str.Replace(char.ConvertFromUtf32(10), "");
-					str = str.Replace(" Stream #0:", char.ConvertFromUtf32(13) + char.ConvertFromUtf32(10) + " ");
-					this.videoInfoBox.Text = str;
-					string s = this.videoFileBox.Text;
+					part = part.Replace("N/A", "00:00:00");
+					this.duration = float.Parse(part.Substring(part.LastIndexOf(":") + 1));
+					part = part.Substring(0, part.LastIndexOf(":"));
+					this.duration = float.Parse(part.Substring(part.LastIndexOf(":") + 1)) * 60f + this.duration;
+					part = part.Substring(0, part.LastIndexOf(":"));
+					this.duration = float.Parse(part) * 3600f + this.duration;
+					info = info.Replace(char.ConvertFromUtf32(13), "");
+					info = info.Replace(char.ConvertFromUtf32(10), "");
+					info = info.Replace(" Stream #0:", char.ConvertFromUtf32(13) + char.ConvertFromUtf32(10) + " ");
+					this.videoInfoBox.Text = info;
+					string video = this.videoFileBox.Text;
 					// Example: "clip.avi" becomes "clip2.avi".
-					this.outputFileBox.Text = s.Substring(0, s.LastIndexOf(".")) + "2" + s.Substring(s.LastIndexOf("."));
-					int p3 = str.IndexOf(": Video:");
-					p = str.Substring(0, p3);
-					p = p.Substring(p.IndexOf("bitrate: ") + 9);
-					p = p.Substring(0, p.IndexOf(" "));
+					this.outputFileBox.Text = video.Substring(0, video.LastIndexOf(".")) + "2" + video.Substring(video.LastIndexOf("."));
+					int index = info.IndexOf(": Video:");
+					part = info.Substring(0, index);
+					part = part.Substring(part.IndexOf("bitrate: ") + 9);
+					part = part.Substring(0, part.IndexOf(" "));
 					// "bitrate: N/A" keeps the bitrate already set, which can be changed by hand.
-					bool flag3 = p != "N/A";
+					bool flag3 = part != "N/A";
 					if (flag3)
 					{
-						this.bitrateBox.Value = decimal.Parse(p);
+						this.bitrateBox.Value = decimal.Parse(part);
 					}
-					str = str.Substring(p3);
-					int p4 = str.IndexOf("tbr,");
-					str = str.Substring(0, p4);
-					p3 = str.LastIndexOf(",") + 2;
+					info = info.Substring(index);
+					int tbrIndex = info.IndexOf("tbr,");
+					info = info.Substring(0, tbrIndex);
+					index = info.LastIndexOf(",") + 2;
 					// Takes the number just before "tbr," as the frame rate.
-					this.frameRateBox.Value = decimal.Parse(str.Substring(p3));
-					p3 = str.IndexOf(",") + 3;
+					this.frameRateBox.Value = decimal.Parse(info.Substring(index));
+					index = info.IndexOf(",") + 3;
 					// Notes in brackets are dropped, as their commas would shift the fields. Example:
 					// "yuv420p(tv, progressive), 1280x720" gives "yuv420p, 1280x720".
-					p = System.Text.RegularExpressions.Regex.Replace(str.Substring(p3), "\\([^)]*\\)", "");
-					p3 = p.IndexOf(",") + 2;
-					p = p.Substring(p3);
+					part = System.Text.RegularExpressions.Regex.Replace(info.Substring(index), "\\([^)]*\\)", "");
+					index = part.IndexOf(",") + 2;
+					part = part.Substring(index);
 					// Size is read from the field after the second comma of the video stream text.
-					// Example: "1280x720 " gives w1 1280 and h1 720.
-					this.w1 = float.Parse(p.Substring(0, p.IndexOf("x")));
-					p = p.Substring(p.IndexOf("x") + 1);
-					this.h1 = float.Parse(p.Substring(0, p.IndexOf(" ")));
+					// Example: "1280x720 " gives videoWidth 1280 and videoHeight 720.
+					this.videoWidth = float.Parse(part.Substring(0, part.IndexOf("x")));
+					part = part.Substring(part.IndexOf("x") + 1);
+					this.videoHeight = float.Parse(part.Substring(0, part.IndexOf(" ")));
 					this.groupBox2.Enabled = true;
 				}
 				else
@@ -955,7 +955,7 @@ namespace SetSubtitle
 		/// Runs on the worker thread. The stages must run in order: extract, draw subtitles, then
 		/// re-encode. Progress is reset between stages.
 		/// </summary>
-		private void Control()
+		private void runJob()
 		{
 			// The controls belong to the window's thread: every change to them is handed to it.
 			this.Invoke(new MethodInvoker(delegate
@@ -972,13 +972,13 @@ namespace SetSubtitle
 				this.progressBar1.Value = 0;
 				this.statusLabel.Text = "3/4: Joining subtitle";
 			}));
-			this.change();
+			this.drawSubtitles();
 			this.Invoke(new MethodInvoker(delegate
 			{
 				this.progressBar1.Value = 0;
 				this.statusLabel.Text = "4/4: Putting together";
 			}));
-			this.putting();
+			this.putTogether();
 			this.Invoke(new MethodInvoker(delegate
 			{
 				// The encoder ends with a code other than 0 when no output was written, as for a video
@@ -996,7 +996,7 @@ namespace SetSubtitle
 			bool flag = this.button3.Text == "Cancel";
 			if (flag)
 			{
-				this.t1.Abort();
+				this.worker.Abort();
 				try
 				{
 					this.process1.Kill();
@@ -1010,8 +1010,8 @@ namespace SetSubtitle
 			else
 			{
 				this.progressBar1.Value = 0;
-				this.t1 = new Thread(new ThreadStart(this.Control));
-				this.t1.Start();
+				this.worker = new Thread(new ThreadStart(this.runJob));
+				this.worker.Start();
 				this.button3.Text = "Cancel";
 			}
 		}
@@ -1073,7 +1073,7 @@ namespace SetSubtitle
 			/// Borrows first so negative fields become non-negative, then carries overflow.
 			/// Example: mi 1500 becomes ss+1, mi 500.
 			/// </summary>
-			public void check()
+			public void normalize()
 			{
 				while (this.mi < 0)
 				{
@@ -1110,9 +1110,9 @@ namespace SetSubtitle
 				}
 			}
 
-			public string ToString(bool mili)
+			public string ToString(bool milliseconds)
 			{
-				bool flag = mili;
+				bool flag = milliseconds;
 				string result;
 				if (flag)
 				{
@@ -1129,12 +1129,12 @@ namespace SetSubtitle
 
 		private struct sub
 		{
-			public string str;
+			public string text;
 			/// <summary>
-			/// In change(), a is compared as the start time and b as the end time.
+			/// In drawSubtitles(), a frame shows the text from start to end, both inclusive.
 			/// </summary>
-			public SetSubtitle.Form1.myTime a;
-			public SetSubtitle.Form1.myTime b;
+			public SetSubtitle.Form1.myTime start;
+			public SetSubtitle.Form1.myTime end;
 		}
 	}
 }

@@ -74,7 +74,7 @@ namespace SubtitleJoiner.Tests
 
 		private static object[] Entry(object sub)
 		{
-			return new object[] { Field<string>(sub, "str"), Time(Field<object>(sub, "a")), Time(Field<object>(sub, "b")) };
+			return new object[] { Field<string>(sub, "text"), Time(Field<object>(sub, "start")), Time(Field<object>(sub, "end")) };
 		}
 
 		private static string Time(object t)

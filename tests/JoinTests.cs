@@ -71,7 +71,7 @@ namespace SubtitleJoiner.Tests
 		private static string Join(Form1 form)
 		{
 			Field<Button>(form, "button3").PerformClick();
-			while (!Field<Thread>(form, "t1").Join(10))
+			while (!Field<Thread>(form, "worker").Join(10))
 			{
 				Application.DoEvents();
 			}
@@ -157,21 +157,21 @@ namespace SubtitleJoiner.Tests
 			using (Form1 form = ShowForm1())
 			{
 				Pick(form, "button1", clip);
-				Assert.InRange(Field<float>(form, "dur"), 3f, 3.1f);
+				Assert.InRange(Field<float>(form, "duration"), 3f, 3.1f);
 				string bitrate = Ffmpeg("-i \"" + clip + "\"");
 				bitrate = bitrate.Substring(bitrate.IndexOf("bitrate: ") + 9);
 				Assert.Equal(decimal.Parse(bitrate.Substring(0, bitrate.IndexOf(" "))), Field<NumericUpDown>(form, "bitrateBox").Value);
 				Assert.Equal(25m, Field<NumericUpDown>(form, "frameRateBox").Value);
-				Assert.Equal(new[] { 320f, 240f }, new[] { Field<float>(form, "w1"), Field<float>(form, "h1") });
+				Assert.Equal(new[] { 320f, 240f }, new[] { Field<float>(form, "videoWidth"), Field<float>(form, "videoHeight") });
 				Assert.Equal(Path.Combine(this.work, "clip2.avi"), Field<TextBox>(form, "outputFileBox").Text);
 				Assert.True(Field<GroupBox>(form, "groupBox2").Enabled);
 
 				// Duration and bitrate "N/A", and "(tv, progressive)" before the size.
 				decimal bitrateSet = Field<NumericUpDown>(form, "bitrateBox").Value;
 				Pick(form, "button1", this.LiveClip());
-				Assert.Equal(0f, Field<float>(form, "dur"));
+				Assert.Equal(0f, Field<float>(form, "duration"));
 				Assert.Equal(bitrateSet, Field<NumericUpDown>(form, "bitrateBox").Value);
-				Assert.Equal(new[] { 320f, 240f }, new[] { Field<float>(form, "w1"), Field<float>(form, "h1") });
+				Assert.Equal(new[] { 320f, 240f }, new[] { Field<float>(form, "videoWidth"), Field<float>(form, "videoHeight") });
 				Assert.True(Field<GroupBox>(form, "groupBox2").Enabled);
 
 				Pick(form, "button1", text);
@@ -230,7 +230,7 @@ namespace SubtitleJoiner.Tests
 					Thread.Sleep(50);
 				}
 				join.PerformClick();
-				Assert.True(Field<Thread>(form, "t1").Join(10000));
+				Assert.True(Field<Thread>(form, "worker").Join(10000));
 				Assert.Equal("Canceled", Field<ToolStripStatusLabel>(form, "statusLabel").Text);
 				Assert.Equal("Join", join.Text);
 				Assert.False(Directory.Exists(Field<string>(form, "dir")));
