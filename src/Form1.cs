@@ -102,8 +102,7 @@ namespace SetSubtitle
 
 		protected override void Dispose(bool disposing)
 		{
-			bool flag = disposing && this.components != null;
-			if (flag)
+			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
 			}
@@ -423,8 +422,7 @@ namespace SetSubtitle
 				{
 					// Lines are skipped until a timing line. An entry's index line is never
 					// parsed.
-					bool flag = line.IndexOf("-->") < 0;
-					if (flag)
+					if (line.IndexOf("-->") < 0)
 					{
 						line = reader.ReadLine();
 					}
@@ -453,8 +451,7 @@ namespace SetSubtitle
 						catch
 						{
 						}
-						bool endOfStream = reader.EndOfStream;
-						if (endOfStream)
+						if (reader.EndOfStream)
 						{
 							line = "";
 						}
@@ -466,8 +463,7 @@ namespace SetSubtitle
 						// Text runs until a blank line, the next timing line or end of file.
 						while (!(line == "" | line == " " | line.IndexOf("-->") >= 0))
 						{
-							bool flag2 = entry.text != "";
-							if (flag2)
+							if (entry.text != "")
 							{
 								entry.text = entry.text + char.ConvertFromUtf32(10) + char.ConvertFromUtf32(13) + line;
 							}
@@ -513,8 +509,7 @@ namespace SetSubtitle
 			int i = 1;
 			while (true)
 			{
-				bool flag = !Directory.Exists(this.dir + i.ToString());
-				if (flag)
+				if (!Directory.Exists(this.dir + i.ToString()))
 				{
 					break;
 				}
@@ -542,8 +537,7 @@ namespace SetSubtitle
 			{
 				string line = this.process1.StandardError.ReadLine();
 				int timeIndex = line.IndexOf("time=");
-				bool flag2 = timeIndex > 0;
-				if (flag2)
+				if (timeIndex > 0)
 				{
 					// Turns "time=00:01:02.50 " into 3722.5 s, then into a percent of duration.
 					line = line.Substring(timeIndex + 5);
@@ -583,8 +577,7 @@ namespace SetSubtitle
 			{
 				string line = this.process1.StandardError.ReadLine();
 				int timeIndex = line.IndexOf("time=");
-				bool flag3 = timeIndex > 0;
-				if (flag3)
+				if (timeIndex > 0)
 				{
 					line = line.Substring(timeIndex + 5);
 					line = line.Substring(0, line.IndexOf(" "));
@@ -631,38 +624,31 @@ namespace SetSubtitle
 					bool inRange = true;
 					// Checks start <= frame time by comparing hh, mm, ss, then mi. Both bounds are
 					// inclusive.
-					bool flag = entry.start.hh > frameTime.hh;
-					if (flag)
+					if (entry.start.hh > frameTime.hh)
 					{
 						inRange = false;
 					}
 					else
 					{
-						bool flag2 = entry.start.hh == frameTime.hh;
-						if (flag2)
+						if (entry.start.hh == frameTime.hh)
 						{
-							bool flag3 = entry.start.mm > frameTime.mm;
-							if (flag3)
+							if (entry.start.mm > frameTime.mm)
 							{
 								inRange = false;
 							}
 							else
 							{
-								bool flag4 = entry.start.mm == frameTime.mm;
-								if (flag4)
+								if (entry.start.mm == frameTime.mm)
 								{
-									bool flag5 = entry.start.ss > frameTime.ss;
-									if (flag5)
+									if (entry.start.ss > frameTime.ss)
 									{
 										inRange = false;
 									}
 									else
 									{
-										bool flag6 = entry.start.ss == frameTime.ss;
-										if (flag6)
+										if (entry.start.ss == frameTime.ss)
 										{
-											bool flag7 = entry.start.mi > frameTime.mi;
-											if (flag7)
+											if (entry.start.mi > frameTime.mi)
 											{
 												inRange = false;
 											}
@@ -688,41 +674,33 @@ namespace SetSubtitle
 							inRange = true;
 						}
 					}
-					bool flag8 = inRange;
-					if (flag8)
+					if (inRange)
 					{
-						bool flag9 = entry.end.hh < frameTime.hh;
-						if (flag9)
+						if (entry.end.hh < frameTime.hh)
 						{
 							inRange = false;
 						}
 						else
 						{
-							bool flag10 = entry.end.hh == frameTime.hh;
-							if (flag10)
+							if (entry.end.hh == frameTime.hh)
 							{
-								bool flag11 = entry.end.mm < frameTime.mm;
-								if (flag11)
+								if (entry.end.mm < frameTime.mm)
 								{
 									inRange = false;
 								}
 								else
 								{
-									bool flag12 = entry.end.mm == frameTime.mm;
-									if (flag12)
+									if (entry.end.mm == frameTime.mm)
 									{
-										bool flag13 = entry.end.ss < frameTime.ss;
-										if (flag13)
+										if (entry.end.ss < frameTime.ss)
 										{
 											inRange = false;
 										}
 										else
 										{
-											bool flag14 = entry.end.ss == frameTime.ss;
-											if (flag14)
+											if (entry.end.ss == frameTime.ss)
 											{
-												bool flag15 = entry.end.mi < frameTime.mi;
-												if (flag15)
+												if (entry.end.mi < frameTime.mi)
 												{
 													inRange = false;
 												}
@@ -748,16 +726,14 @@ namespace SetSubtitle
 								inRange = true;
 							}
 						}
-						bool flag16 = inRange;
-						if (flag16)
+						if (inRange)
 						{
 							// Overlapping entries are appended with no separator, in file order.
 							text += entry.text;
 						}
 					}
 				}
-				bool flag17 = text.Length > 0;
-				if (flag17)
+				if (text.Length > 0)
 				{
 					// The frame is read from a copy because a Bitmap keeps its source file locked.
 					// That lets the original be deleted and rewritten in the same name.
@@ -770,10 +746,8 @@ namespace SetSubtitle
 					format.Alignment = (System.Drawing.StringAlignment)this.horizontalAlignBox.SelectedIndex;
 					format.LineAlignment = (System.Drawing.StringAlignment)this.verticalAlignBox.SelectedIndex;
 					Brush brush = Brushes.White;
-					int selectedIndex = this.colorBox.SelectedIndex;
-					int num2 = selectedIndex;
 					// Cases must follow the item order of the colour list.
-					switch (num2)
+					switch (this.colorBox.SelectedIndex)
 					{
 					case 0:
 						brush = Brushes.White;
@@ -811,15 +785,13 @@ namespace SetSubtitle
 					bitmap.Dispose();
 					bitmap = null;
 				}
-				bool flag18 = frame % 10L == 0L;
-				if (flag18)
+				if (frame % 10L == 0L)
 				{
 					int percent = (int)(frame - 1L) * 100;
 					// The frame rate is cast to int here, so 29.97 divides as 29.
 					percent /= (int)this.frameRateBox.Value;
-					percent /= Math.Max((int)((double)this.duration + 0.1), 1);
-					bool flag19 = percent > 100;
-					if (flag19)
+					percent /= Math.Max((int)(this.duration + 0.1), 1);
+					if (percent > 100)
 					{
 						percent = 100;
 					}
@@ -857,8 +829,7 @@ namespace SetSubtitle
 			{
 				string line = this.process1.StandardError.ReadLine();
 				int timeIndex = line.IndexOf("time=");
-				bool flag = timeIndex > 0;
-				if (flag)
+				if (timeIndex > 0)
 				{
 					line = line.Substring(timeIndex + 5);
 					line = line.Substring(0, line.IndexOf(" "));
@@ -879,8 +850,7 @@ namespace SetSubtitle
 
 		private void button1_Click(object sender, EventArgs e)
 		{
-			bool flag = this.openFileDialog1.ShowDialog() == DialogResult.OK;
-			if (flag)
+			if (this.openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
 				this.groupBox2.Enabled = false;
 				this.outputFileBox.Text = "Output file location";
@@ -894,8 +864,7 @@ namespace SetSubtitle
 				string info = this.process1.StandardError.ReadToEnd();
 				info = info.Substring(info.IndexOf("mingw") + 15);
 				info = info.Replace("At least one output file must be specified", "");
-				bool flag2 = info.IndexOf(": Video:") >= 0;
-				if (flag2)
+				if (info.IndexOf(": Video:") >= 0)
 				{
 					info = info.Substring(info.IndexOf("Duration:"));
 					// Example: "Duration: 00:01:30.50," gives 90.5 seconds.
@@ -920,14 +889,12 @@ namespace SetSubtitle
 					part = part.Substring(part.IndexOf("bitrate: ") + 9);
 					part = part.Substring(0, part.IndexOf(" "));
 					// "bitrate: N/A" keeps the bitrate already set, which can be changed by hand.
-					bool flag3 = part != "N/A";
-					if (flag3)
+					if (part != "N/A")
 					{
 						this.bitrateBox.Value = decimal.Parse(part);
 					}
 					info = info.Substring(index);
-					int tbrIndex = info.IndexOf("tbr,");
-					info = info.Substring(0, tbrIndex);
+					info = info.Substring(0, info.IndexOf("tbr,"));
 					index = info.LastIndexOf(",") + 2;
 					// Takes the number just before "tbr," as the frame rate.
 					this.frameRateBox.Value = decimal.Parse(info.Substring(index));
@@ -993,8 +960,7 @@ namespace SetSubtitle
 			System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
 			// The same button starts and cancels. Its text is the state, and endjob() sets it back
 			// to "Join".
-			bool flag = this.button3.Text == "Cancel";
-			if (flag)
+			if (this.button3.Text == "Cancel")
 			{
 				this.worker.Abort();
 				try
@@ -1018,15 +984,13 @@ namespace SetSubtitle
 
 		private void button2_Click(object sender, EventArgs e)
 		{
-			bool flag = this.openFileDialog1.ShowDialog() == DialogResult.OK;
-			if (flag)
+			if (this.openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
 				this.groupBox3.Enabled = false;
 				this.subtitleFileBox.Text = this.openFileDialog1.FileName;
 				this.subLoad(this.subtitleFileBox.Text);
 				// Output settings open only when at least one entry was parsed.
-				bool flag2 = this.subs.Count == 0;
-				if (flag2)
+				if (this.subs.Count == 0)
 				{
 					this.subtitleFileBox.Text = "Can't detect any subtitle.";
 				}
@@ -1039,8 +1003,7 @@ namespace SetSubtitle
 
 		private void fontButton_Click(object sender, EventArgs e)
 		{
-			bool flag = this.fontDialog1.ShowDialog() == DialogResult.OK;
-			if (flag)
+			if (this.fontDialog1.ShowDialog() == DialogResult.OK)
 			{
 				this.fontButton.Font = this.fontDialog1.Font;
 			}
@@ -1090,20 +1053,17 @@ namespace SetSubtitle
 					this.hh -= 1;
 					this.mm += 60;
 				}
-				bool flag = this.mi > 999;
-				if (flag)
+				if (this.mi > 999)
 				{
 					this.ss += (short)(this.mi / 1000);
 					this.mi %= 1000;
 				}
-				bool flag2 = this.ss > 59;
-				if (flag2)
+				if (this.ss > 59)
 				{
 					this.mm += (short)(this.ss / 60);
 					this.ss %= 60;
 				}
-				bool flag3 = this.mm > 59;
-				if (flag3)
+				if (this.mm > 59)
 				{
 					this.hh += (short)(this.mm / 60);
 					this.mm %= 60;
@@ -1112,9 +1072,8 @@ namespace SetSubtitle
 
 			public string ToString(bool milliseconds)
 			{
-				bool flag = milliseconds;
 				string result;
-				if (flag)
+				if (milliseconds)
 				{
 					// Example: 1:2:3.45 gives "01:02:03.045".
 					result = this.hh.ToString().PadLeft(2, '0') + ":" + this.mm.ToString().PadLeft(2, '0') + ":" + this.ss.ToString().PadLeft(2, '0') + "." + this.mi.ToString().PadLeft(3, '0');
