@@ -1003,6 +1003,9 @@ namespace SetSubtitle
 
 		private void fontButton_Click(object sender, EventArgs e)
 		{
+			// The dialog gets a copy of the font in use: Mono's dialog disposes the font it holds when
+			// another is chosen, while the Font button still paints with it.
+			this.fontDialog1.Font = new System.Drawing.Font(this.fontButton.Font, this.fontButton.Font.Style);
 			if (this.fontDialog1.ShowDialog() == DialogResult.OK)
 			{
 				this.fontButton.Font = this.fontDialog1.Font;

@@ -78,29 +78,32 @@ namespace SubtitleJoiner.Tests
 			return Field<ToolStripStatusLabel>(form, "statusLabel").Text;
 		}
 
-		// Answers the file dialog that the button opens with the given file: its Open button is
-		// clicked once the dialog is up.
-		private static void Pick(Form1 form, string button, string path)
+		// Clicks the button, then hands each dialog that is up to the answer until it answers one.
+		private static void Answer(Form1 form, string button, Func<Form, bool> answer)
 		{
-			Field<OpenFileDialog>(form, "openFileDialog1").FileName = path;
-			System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 };
-			answer.Tick += delegate
+			System.Windows.Forms.Timer wait = new System.Windows.Forms.Timer { Interval = 100 };
+			wait.Tick += delegate
 			{
 				// The dialog is Mono's own window; without a window manager it is never active.
 				foreach (Form open in Application.OpenForms)
 				{
-					Button openButton = OpenButton(open);
-					if (openButton != null)
+					if (!(open is Form1) && answer(open))
 					{
-						answer.Stop();
-						openButton.PerformClick();
+						wait.Stop();
 						return;
 					}
 				}
 			};
-			answer.Start();
+			wait.Start();
 			Field<Button>(form, button).PerformClick();
-			answer.Dispose();
+			wait.Dispose();
+		}
+
+		// Answers the file dialog that the button opens with the given file.
+		private static void Pick(Form1 form, string button, string path)
+		{
+			Field<OpenFileDialog>(form, "openFileDialog1").FileName = path;
+			Answer(form, button, dialog => Click(dialog, "Open"));
 		}
 
 		// Runs the Video and Subtitle steps on the clip, with one subtitle from 1 s to 2 s.
@@ -114,21 +117,24 @@ namespace SubtitleJoiner.Tests
 			return form;
 		}
 
-		private static Button OpenButton(Control parent)
+		private static Control Find(Control parent, Predicate<Control> match)
 		{
-			if (parent == null || parent is Form1)
-			{
-				return null;
-			}
 			foreach (Control c in parent.Controls)
 			{
-				Button found = c is Button && c.Text == "Open" ? (Button)c : OpenButton(c);
+				Control found = match(c) ? c : Find(c, match);
 				if (found != null)
 				{
 					return found;
 				}
 			}
 			return null;
+		}
+
+		private static bool Click(Form dialog, string button)
+		{
+			Button found = (Button)Find(dialog, c => c is Button && c.Text == button);
+			found?.PerformClick();
+			return found != null;
 		}
 
 		private static int Bright(Bitmap frame, int top, int bottom)
@@ -177,6 +183,38 @@ namespace SubtitleJoiner.Tests
 				Pick(form, "button1", text);
 				Assert.Equal("not Supported!", Field<TextBox>(form, "videoInfoBox").Text);
 				Assert.False(Field<GroupBox>(form, "groupBox2").Enabled);
+			}
+		}
+
+		[Fact]
+		public void FontButtonSetsFontUsedToDraw()
+		{
+			using (Form1 form = Ready(this.Clip("clip.avi", "testsrc", 1)))
+			{
+				Button fontButton = Field<Button>(form, "fontButton");
+				Font held = fontButton.Font;
+				Exception measuring = null;
+				Answer(form, "fontButton", dialog =>
+				{
+					ListBox styles = (ListBox)Find(dialog, c => c is ListBox && ((ListBox)c).Items.Contains("Bold"));
+					if (styles == null)
+					{
+						return false;
+					}
+					styles.SelectedItem = "Bold";
+					// The window behind the dialog still paints the Font button with the font it holds.
+					try
+					{
+						TextRenderer.MeasureText(fontButton.Text, held);
+					}
+					catch (ArgumentException e)
+					{
+						measuring = e;
+					}
+					return Click(dialog, "OK");
+				});
+				Assert.Null(measuring);
+				Assert.True(fontButton.Font.Bold);
 			}
 		}
 
